@@ -1,0 +1,416 @@
+using System;
+using System.Collections.Generic;
+using BrideRo.Classes;
+using ICQClient.Classes;
+using System.Data.SQLite;
+using System.Dynamic;
+
+namespace ICQClient.Domain.Dao
+{
+    /// <summary>
+    /// Reads and writes go through the configuration wrapper as ICQResult030 records. The table
+    /// name and object type set in the constructor are used by the base class.
+    /// </summary>
+    public class CfgFeatureFieldDao : CfgDao<CfgFeatureField>
+    {
+        public CfgFeatureFieldDao(SQLiteConnection connection)
+            : base(connection)
+        {
+            this.m_tableName = "ICQ030";
+            this.m_objectType = 48;
+        }
+
+        /// <summary>
+        /// Orders by FEATUREID, then ORDER, then FIELDNAME. A null or empty name compares as "-",
+        /// so it never causes a null dereference in CompareTo. Subtraction is used for the numeric
+        /// keys, so values far enough apart to overflow int would give the wrong sign.
+        /// </summary>
+        private static int GetByQueryData_Sort(CfgFeatureField objA, CfgFeatureField objB)
+        {
+            int by;
+            string str;
+            string str1;
+            int fEATUREID = objA.FEATUREID - objB.FEATUREID;
+            by = fEATUREID;
+            if (fEATUREID == 0)
+            {
+                int oRDER = objA.ORDER - objB.ORDER;
+                by = oRDER;
+                if (oRDER == 0)
+                {
+                    str = objA.FIELDNAME;
+                    if (string.IsNullOrEmpty(str))
+                    {
+                        str = "-";
+                    }
+                    str1 = objB.FIELDNAME;
+                    if (string.IsNullOrEmpty(str1))
+                    {
+                        str1 = "-";
+                    }
+                    by = str.CompareTo(str1);
+                }
+            }
+            return by;
+        }
+
+        protected override List<CfgFeatureField> GetByQueryData(ICQResult icqConfig, QueryData queryData)
+        {
+            List<CfgFeatureField> cfgFeatureFields = new List<CfgFeatureField>();
+            foreach (ICQResult030 config in icqConfig.configs_030)
+            {
+                cfgFeatureFields.Add(this.FromConfig(config));
+            }
+            // List.Sort is not stable, so records equal on all three keys may come out in any
+            // order.
+            cfgFeatureFields.Sort(new Comparison<CfgFeatureField>(CfgFeatureFieldDao.GetByQueryData_Sort));
+            return cfgFeatureFields;
+        }
+
+        public override int Insert(CfgFeatureField entity)
+        {
+            int row = 0;
+            // When no wrapper is available after CheckWrapper, nothing is written and 0 is
+            // returned instead of throwing. Exceptions from SetConfigEx propagate to the caller.
+            this.CheckWrapper();
+            if (this.m_icqWrapper != null)
+            {
+                try
+                {
+                    ICQResult iCQResult = new ICQResult();
+                    ICQResult030 objectId = this.ToConfig(entity);
+                    // Zeroing objectid marks the record as new for SetConfigEx. Update leaves the
+                    // ID in place so the existing record is targeted.
+                    objectId.objectid = (long)0;
+                    iCQResult.configs_030.Add(objectId);
+                    this.m_icqWrapper.SetConfigEx(ref iCQResult);
+                    // Returns 1 once SetConfigEx returns without throwing. The count is not read
+                    // from the interface result.
+                    row = 1;
+                }
+                catch (Exception)
+                {
+                    throw;
+                }
+            }
+            return row;
+        }
+
+        public override int Update(CfgFeatureField entity)
+        {
+            int row = 0;
+            this.CheckWrapper();
+            if (this.m_icqWrapper != null)
+            {
+                try
+                {
+                    ICQResult iCQResult = new ICQResult();
+                    ICQResult030 config = this.ToConfig(entity);
+                    iCQResult.configs_030.Add(config);
+                    this.m_icqWrapper.SetConfigEx(ref iCQResult);
+                    row = 1;
+                }
+                catch (Exception)
+                {
+                    throw;
+                }
+            }
+            return row;
+        }
+
+        /// <summary>
+        /// Passes true for dbFieldsOnly. The Ex method ignores this flag and always adds all
+        /// fields.
+        /// </summary>
+        protected override void PrepareNamesAndValues(CfgFeatureField entity, ref string names, ref object values)
+        {
+            this.PrepareNamesAndValuesEx(entity, true, ref names, ref values);
+        }
+
+        protected override void PrepareNamesAndValuesEx(CfgFeatureField entity, bool dbFieldsOnly, ref string names, ref dynamic values)
+        {
+            if (entity != null)
+            {
+                dynamic valuesDyn;
+                values = new Dictionary<string, object>();
+
+                valuesDyn = values;
+                valuesDyn.Add("ID", entity.ID);
+                valuesDyn.Add("FEATUREID", entity.FEATUREID);
+                valuesDyn.Add("ORDER", entity.ORDER);
+                valuesDyn.Add("LOCKED", entity.LOCKED);
+                valuesDyn.Add("FIELDID", entity.FIELDID);
+                valuesDyn.Add("FIELDNAME", entity.FIELDNAME);
+                valuesDyn.Add("FIELDVALUE", entity.FIELDVALUE);
+                valuesDyn.Add("FIELDDESCR", entity.FIELDDESCR);
+                valuesDyn.Add("FIELDNOTE", entity.FIELDNOTE);
+                valuesDyn.Add("FIELDTYPE", entity.FIELDTYPE);
+                valuesDyn.Add("FIELDSIZE", entity.FIELDSIZE);
+                valuesDyn.Add("VALUE_CANBENULL", entity.VALUE_CANBENULL);
+                valuesDyn.Add("VALUE_CANBEEMPTY", entity.VALUE_CANBEEMPTY);
+                valuesDyn.Add("VALUE_ALLOWANYSIZE", entity.VALUE_ALLOWANYSIZE);
+                valuesDyn.Add("TYPE_KEYFIELD", entity.TYPE_KEYFIELD);
+                valuesDyn.Add("MODE_COMBO", entity.MODE_COMBO);
+                valuesDyn.Add("MODE_FORMULA", entity.MODE_FORMULA);
+                valuesDyn.Add("FLAGS_OPTIONAL", entity.FLAGS_OPTIONAL);
+                valuesDyn.Add("FLAGS_MUSTBEINORDER", entity.FLAGS_MUSTBEINORDER);
+                valuesDyn.Add("KEYUSERDEFINEDVALUE", entity.KEYUSERDEFINEDVALUE);
+            }
+
+            // names is rebuilt from the dictionary keys in insertion order, for example
+            // "ID,FEATUREID,ORDER,...". If entity is null, values keeps whatever the caller
+            // passed, and it must be enumerable.
+            names = "";
+            foreach (var kvp in values)
+            {
+                if (names.Length > 0)
+                { names += ","; }
+                names += kvp.Key;
+            }
+        }
+
+        /// <summary>
+        /// values is dynamic, so a missing member or a type that cannot be converted fails at run
+        /// time with a binder exception, not at compile time.
+        /// </summary>
+        protected override CfgFeatureField PrepareEntity(dynamic values)
+        {
+            CfgFeatureField feature = new CfgFeatureField();
+            feature.ID = values.ID;
+            feature.FEATUREID = values.FEATUREID;
+            feature.ORDER = values.ORDER;
+            feature.LOCKED = values.LOCKED;
+            feature.FIELDID = values.FIELDID;
+            feature.FIELDNAME = values.FIELDNAME;
+            feature.FIELDVALUE = values.FIELDVALUE;
+            feature.FIELDDESCR = values.FIELDDESCR;
+            feature.FIELDNOTE = values.FIELDNOTE;
+            feature.FIELDTYPE = values.FIELDTYPE;
+            feature.FIELDSIZE = values.FIELDSIZE;
+            feature.VALUE_CANBENULL = values.VALUE_CANBENULL;
+            feature.VALUE_CANBEEMPTY = values.VALUE_CANBEEMPTY;
+            feature.VALUE_ALLOWANYSIZE = values.VALUE_ALLOWANYSIZE;
+            feature.TYPE_KEYFIELD = values.TYPE_KEYFIELD;
+            feature.MODE_COMBO = values.MODE_COMBO;
+            feature.MODE_FORMULA = values.MODE_FORMULA;
+            feature.FLAGS_OPTIONAL = values.FLAGS_OPTIONAL;
+            feature.FLAGS_MUSTBEINORDER = values.FLAGS_MUSTBEINORDER;
+            feature.KEYUSERDEFINEDVALUE = values.KEYUSERDEFINEDVALUE;
+            return feature;
+        }
+
+        /// <summary>
+        /// The flag word is decoded last, into the eight booleans and KEYUSERDEFINEDVALUE.
+        /// </summary>
+        protected CfgFeatureField FromConfig(ICQResult030 config)
+        {
+            CfgFeatureField cfgFeatureField = new CfgFeatureField();
+            int fieldflags = config.fieldflags;
+            cfgFeatureField.ID = config.objectid;
+            cfgFeatureField.FEATUREID = config.featureid;
+            cfgFeatureField.ORDER = config.order;
+            cfgFeatureField.LOCKED = config.locked;
+            cfgFeatureField.FIELDID = config.fieldid;
+            cfgFeatureField.FIELDNAME = config.fieldname;
+            cfgFeatureField.FIELDVALUE = config.fieldvalue;
+            cfgFeatureField.FIELDDESCR = config.fielddescr;
+            cfgFeatureField.FIELDNOTE = config.fieldnote;
+            cfgFeatureField.FIELDTYPE = config.fieldtype;
+            cfgFeatureField.FIELDSIZE = config.fieldsize;
+            this.ParseFlags(fieldflags, cfgFeatureField);
+            return cfgFeatureField;
+        }
+
+        protected ICQResult030 ToConfig(CfgFeatureField entity)
+        {
+            ICQResult030 iCQResult030 = new ICQResult030();
+            int num = this.MergeFlags(entity);
+            iCQResult030.objectid = entity.ID;
+            iCQResult030.featureid = entity.FEATUREID;
+            iCQResult030.order = entity.ORDER;
+            iCQResult030.locked = entity.LOCKED;
+            iCQResult030.fieldid = entity.FIELDID;
+            iCQResult030.fieldname = entity.FIELDNAME;
+            iCQResult030.fielddescr = entity.FIELDDESCR;
+            iCQResult030.fieldvalue = entity.FIELDVALUE;
+            iCQResult030.fieldnote = entity.FIELDNOTE;
+            iCQResult030.fieldtype = entity.FIELDTYPE;
+            iCQResult030.fieldsize = entity.FIELDSIZE;
+            iCQResult030.fieldflags = num;
+            return iCQResult030;
+        }
+
+        /// <summary>
+        /// Unpacks the flag word written by MergeFlags. Bits not tested here are dropped, so any
+        /// other bits set in the stored word are lost when the record is written back.
+        /// </summary>
+        protected void ParseFlags(int flags, CfgFeatureField entity)
+        {
+            int keyuserdefinedvalue = 0;
+            bool vALUECANBENULL;
+            bool vALUECANBEEMPTY;
+            bool vALUEALLOWANYSIZE;
+            bool tYPEKEYFIELD;
+            bool mODECOMBO;
+            bool mODEFORMULA;
+            bool fLAGSOPTIONAL;
+            bool fLAGSMUSTBEINORDER;
+            if ((flags & 1) == 0)
+            {
+                vALUECANBENULL = false;
+            }
+            else
+            {
+                vALUECANBENULL = true;
+            }
+            entity.VALUE_CANBENULL = vALUECANBENULL;
+            if ((flags & 2) == 0)
+            {
+                vALUECANBEEMPTY = false;
+            }
+            else
+            {
+                vALUECANBEEMPTY = true;
+            }
+            entity.VALUE_CANBEEMPTY = vALUECANBEEMPTY;
+            if ((flags & 4) == 0)
+            {
+                vALUEALLOWANYSIZE = false;
+            }
+            else
+            {
+                vALUEALLOWANYSIZE = true;
+            }
+            entity.VALUE_ALLOWANYSIZE = vALUEALLOWANYSIZE;
+            if ((flags & 256) == 0)
+            {
+                tYPEKEYFIELD = false;
+            }
+            else
+            {
+                tYPEKEYFIELD = true;
+            }
+            entity.TYPE_KEYFIELD = tYPEKEYFIELD;
+            if ((flags & 1024) == 0)
+            {
+                mODECOMBO = false;
+            }
+            else
+            {
+                mODECOMBO = true;
+            }
+            entity.MODE_COMBO = mODECOMBO;
+            if ((flags & 2048) == 0)
+            {
+                mODEFORMULA = false;
+            }
+            else
+            {
+                mODEFORMULA = true;
+            }
+            entity.MODE_FORMULA = mODEFORMULA;
+            if ((flags & 65536) == 0)
+            {
+                fLAGSOPTIONAL = false;
+            }
+            else
+            {
+                fLAGSOPTIONAL = true;
+            }
+            entity.FLAGS_OPTIONAL = fLAGSOPTIONAL;
+            // MUSTBEINORDER uses bit 16, which sits between the value bits (1, 2, 4) and the type
+            // bit (256). It is not in ascending order with the others.
+            if ((flags & 16) == 0)
+            {
+                fLAGSMUSTBEINORDER = false;
+            }
+            else
+            {
+                fLAGSMUSTBEINORDER = true;
+            }
+            entity.FLAGS_MUSTBEINORDER = fLAGSMUSTBEINORDER;
+            // Bits 0x100000 to 0x800000 carry KEYUSERDEFINEDVALUE as a 4-bit number. For example,
+            // flags 0x500000 give 1 + 4 = 5, so the value is always 0 to 15.
+            if ((flags & 0x100000) != 0)
+            {
+                keyuserdefinedvalue++;
+            }
+            if ((flags & 0x200000) != 0)
+            {
+                keyuserdefinedvalue += 2;
+            }
+            if ((flags & 0x400000) != 0)
+            {
+                keyuserdefinedvalue += 4;
+            }
+            if ((flags & 0x800000) != 0)
+            {
+                keyuserdefinedvalue += 8;
+            }
+            entity.KEYUSERDEFINEDVALUE = keyuserdefinedvalue;
+        }
+
+        /// <summary>
+        /// Packs the boolean options into one flag word. Each bit must match the one ParseFlags
+        /// reads, so a change to either method has to be made in both. For example, CANBENULL and
+        /// MODE_COMBO give 1 | 1024 = 1025.
+        /// </summary>
+        protected int MergeFlags(CfgFeatureField entity)
+        {
+            int merged = 0;
+            if (entity.VALUE_CANBENULL)
+            {
+                merged |= 1;
+            }
+            if (entity.VALUE_CANBEEMPTY)
+            {
+                merged |= 2;
+            }
+            if (entity.VALUE_ALLOWANYSIZE)
+            {
+                merged |= 4;
+            }
+            if (entity.TYPE_KEYFIELD)
+            {
+                merged |= 256;
+            }
+            if (entity.MODE_COMBO)
+            {
+                merged |= 1024;
+            }
+            if (entity.MODE_FORMULA)
+            {
+                merged |= 2048;
+            }
+            if (entity.FLAGS_OPTIONAL)
+            {
+                merged |= 65536;
+            }
+            if (entity.FLAGS_MUSTBEINORDER)
+            {
+                merged |= 16;
+            }
+            // Only the low four bits of KEYUSERDEFINEDVALUE are written, to bits 0x100000 to
+            // 0x800000. A value of 17 is stored as 1, so values outside 0 to 15 do not survive a
+            // round trip through ParseFlags.
+            if ((entity.KEYUSERDEFINEDVALUE & 1) != 0)
+            {
+                merged |= 1048576;
+            }
+            if ((entity.KEYUSERDEFINEDVALUE & 2) != 0)
+            {
+                merged |= 2097152;
+            }
+            if ((entity.KEYUSERDEFINEDVALUE & 4) != 0)
+            {
+                merged |= 4194304;
+            }
+            if ((entity.KEYUSERDEFINEDVALUE & 8) != 0)
+            {
+                merged |= 8388608;
+            }
+            return merged;
+        }
+
+    }
+}

@@ -4,7 +4,7 @@ using BrideRo.Classes;
 
 namespace BrideRo
 {
-    public class TELROLIAResultFileTypes
+    public class ICQResultFileTypes
     {
         public const int PEFT_NOFILE = 0 + (0 << 4);
 
@@ -31,10 +31,10 @@ namespace BrideRo
 
         public const int PEFT_CONFIG = 9 + (9 << 4);
  
-        public TELROLIAResultFileTypes() { }        
+        public ICQResultFileTypes() { }        
     }
 
-    public class TELROLIAResultErrorTypes
+    public class ICQResultErrorTypes
     {
         public const int PEET_GENERIC	                    = 0 + (0 << 4);  
         public const int PEET_MESSAGE	                    = 1 + (0 << 4);
@@ -73,7 +73,7 @@ namespace BrideRo
 
         public const int PEET_CONFIGURATION                 = 9 + (9 << 4);
         
-        public TELROLIAResultErrorTypes() { }
+        public ICQResultErrorTypes() { }
     
     }
 

@@ -7,43 +7,43 @@ using BrideRo.Classes;
 namespace BrideRo
 {
     public class 
-    TELROLIAThreadState
+    ICQThreadState
     {
         public bool isCompleted;        
     }
     
-    public class TELROLIAThread : IDisposable
+    public class ICQThread : IDisposable
     {
-        protected TELROLIAWrapper m_telroliaWrapper;
-        protected TELROLIAResult m_telroliaResult;
+        protected ICQWrapper m_icqWrapper;
+        protected ICQResult m_icqResult;
 
         public Action m_toDoBeforeJob;
         public Action m_toDoAfterJob;
 
-        public TELROLIAThreadState m_threadStatus;
+        public ICQThreadState m_threadStatus;
 
-        public TELROLIAThreadState ThreadStatus
+        public ICQThreadState ThreadStatus
         {
             get { return m_threadStatus; }
         }
 
         public ThreadPriority m_defaultPriority = ThreadPriority.Highest;
 
-        public TELROLIAThread()
+        public ICQThread()
         {
-            m_threadStatus = new TELROLIAThreadState();
-            m_telroliaWrapper = null;
-            m_telroliaResult = null;
+            m_threadStatus = new ICQThreadState();
+            m_icqWrapper = null;
+            m_icqResult = null;
         }
 
-        public virtual void SetWrapper(TELROLIAWrapper telroliaWrapper)
+        public virtual void SetWrapper(ICQWrapper icqWrapper)
         {
-            m_telroliaWrapper = telroliaWrapper;
+            m_icqWrapper = icqWrapper;
         }
 
-        public virtual TELROLIAResult GetResult()
+        public virtual ICQResult GetResult()
         {
-            return m_telroliaResult;
+            return m_icqResult;
         }
 
         public virtual void Process()
@@ -53,7 +53,7 @@ namespace BrideRo
             Thread thread = new Thread(threadStart)
             {
                 Priority = m_defaultPriority,
-                Name = "TELROLIAThread",
+                Name = "ICQThread",
                 CurrentCulture = Thread.CurrentThread.CurrentCulture,
                 CurrentUICulture = Thread.CurrentThread.CurrentUICulture,
             };
@@ -70,9 +70,9 @@ namespace BrideRo
             }
             catch (Exception ex)
             {
-                m_telroliaResult = new TELROLIAResult();
-                m_telroliaResult.success = false;
-                m_telroliaResult.message = ex.Message;
+                m_icqResult = new ICQResult();
+                m_icqResult.success = false;
+                m_icqResult.message = ex.Message;
             }
             
             StopProcessing();
@@ -102,12 +102,12 @@ namespace BrideRo
 
         public virtual void DoThisJob()
         {
-            if (m_telroliaWrapper != null)
+            if (m_icqWrapper != null)
             {
-                TELROLIAResult telroliaResult = null;
-                if (m_telroliaWrapper.PerformTest(ref telroliaResult) != 0)
+                ICQResult icqResult = null;
+                if (m_icqWrapper.PerformTest(ref icqResult) != 0)
                     throw new Exception("Errore durante il test del PAT");
-                m_telroliaResult = telroliaResult;
+                m_icqResult = icqResult;
             }
         }
 

@@ -9,7 +9,6 @@ using System.Dynamic;
 
 using ICQClient.Domain;
 using ICQClient.Domain.Dao;
-using ICQClient.Domain.Dao.Criteria;
 using ICQClient.Controllers.BaseController;
 
 namespace ICQClient.Controllers

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Web.Http;
 using System.Net.Http;
-using ICQClient.Global;
 using BrideRo;
 using BrideRo.Classes;
 

@@ -1,6 +1,4 @@
 using ICQClient.Classes;
-using ICQClient.Models;
-using ICQClient.Models.Rendering;
 using ICQClient.Domain;
 using ICQClient.Domain.Dao;
 using System.Collections.Generic;
@@ -24,7 +22,7 @@ namespace ICQClient.Controllers
             RepFileDao repFileDao = new RepFileDao(conn);
             // The file records are loaded once before the loop, so every row is matched against
             // the same list.
-            List<RepFile> repFiles = repFileDao.GetByWhere();
+            List<RepFile> repFiles = repFileDao.GetByWhere(null);
 
             foreach (var row in rows)
             {

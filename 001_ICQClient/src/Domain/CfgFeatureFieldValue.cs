@@ -1,5 +1,4 @@
 using ICQClient.Classes;
-using BrideRo.Enums;
 using System;
 
 namespace ICQClient.Domain

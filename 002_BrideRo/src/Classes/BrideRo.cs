@@ -16,7 +16,7 @@ using NPOI.HSSF.UserModel;
 
 namespace BrideRo.Classes
 {
-    public class TELROLIAResult020
+    public class ICQResult020
     {
         public virtual long objectid { get; set; }
         public virtual int featureid { get; set; }
@@ -39,7 +39,7 @@ namespace BrideRo.Classes
     }
 
 
-    public class TELROLIAResult030
+    public class ICQResult030
     {
         public virtual long objectid { get; set; }
         public virtual int featureid { get; set; }
@@ -56,7 +56,7 @@ namespace BrideRo.Classes
     }
 
 
-    public class TELROLIAResult031
+    public class ICQResult031
     {
         public virtual long objectid { get; set; }
         public virtual int featureid { get; set; }
@@ -72,7 +72,7 @@ namespace BrideRo.Classes
     }
 
     
-    public class TELROLIAResult040
+    public class ICQResult040
     {
         public virtual long objectid { get; set; }
         public virtual int featureid { get; set; }
@@ -95,13 +95,13 @@ namespace BrideRo.Classes
     }
 
 
-    public class TELROLIAResult {
+    public class ICQResult {
 
         public virtual bool success { get; set; }
         public virtual string message { get; set; }
 
         public virtual int errorcount { get; set; }
-        public IList<TELROLIAResultError> errors { get; set; }
+        public IList<ICQResultError> errors { get; set; }
 
         public virtual int configscount_Info { get; set; }
         public virtual int configscount_020 { get; set; }
@@ -111,27 +111,27 @@ namespace BrideRo.Classes
         public virtual int configscount_Counties { get; set; }
 
 
-        public IList<TELROLIAResultInfo> configs_Info { get; set; } 
-        public IList<TELROLIAResult020> configs_020 { get; set; }
-        public IList<TELROLIAResult030> configs_030 { get; set; }
-        public IList<TELROLIAResult031> configs_031 { get; set; }
-        public IList<TELROLIAResult040> configs_040 { get; set; }
-        public IList<TELROLIALicenseComune> configs_Counties;
+        public IList<ICQResultInfo> configs_Info { get; set; } 
+        public IList<ICQResult020> configs_020 { get; set; }
+        public IList<ICQResult030> configs_030 { get; set; }
+        public IList<ICQResult031> configs_031 { get; set; }
+        public IList<ICQResult040> configs_040 { get; set; }
+        public IList<ICQLicenseComune> configs_Counties;
 
-        public TELROLIAResult()
+        public ICQResult()
         {
-            errors = new List<TELROLIAResultError>();
-            configs_Info = new List<TELROLIAResultInfo>();
-            configs_020 = new List<TELROLIAResult020>();
-            configs_030 = new List<TELROLIAResult030>();
-            configs_031 = new List<TELROLIAResult031>();
-            configs_040 = new List<TELROLIAResult040>();
-            configs_Counties = new List<TELROLIALicenseComune>();
+            errors = new List<ICQResultError>();
+            configs_Info = new List<ICQResultInfo>();
+            configs_020 = new List<ICQResult020>();
+            configs_030 = new List<ICQResult030>();
+            configs_031 = new List<ICQResult031>();
+            configs_040 = new List<ICQResult040>();
+            configs_Counties = new List<ICQLicenseComune>();
         }
 
     }
     
-    public class TELROLIAStatus {
+    public class ICQStatus {
 
         public virtual bool success { get; set; }
         public virtual string currentdirectory { get; set; }

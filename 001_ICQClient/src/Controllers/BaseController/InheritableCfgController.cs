@@ -10,7 +10,6 @@ using System.Web.Http;
 using System.Dynamic;
 using Dapper;
 using System.Security.Cryptography;
-using ICQClient.Domain.Entities;
 using ICQClient.Controllers;
 
 namespace ICQClient.Controllers.BaseController

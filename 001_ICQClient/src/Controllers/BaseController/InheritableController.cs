@@ -1,7 +1,5 @@
 using ICQClient.Classes;
 using ICQClient.Domain.Dao;
-using ICQClient.Domain.DBScope;
-using ICQClient.Domain.Entity;
 using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;

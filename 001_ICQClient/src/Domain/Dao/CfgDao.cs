@@ -2,7 +2,6 @@ using ICQClient.Classes;
 using ICQClient.Domain.Dao;
 using BrideRo;
 using BrideRo.Classes;
-using BrideRo.Enums;
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;

@@ -2,7 +2,6 @@ namespace ICQClient.Domain.Dao
 {
     using System.Collections.Generic;
     using Classes;
-    using Entities.Cfg;
     using BrideRo.Classes;
 
     /// <summary>

@@ -21,7 +21,7 @@ namespace ICQClient.Domain.Dao
         /// </summary>
         protected override void PrepareNamesAndValues(Comune entity, ref string names, ref dynamic values)
         {
-            PrepareNamesAndValuesEx(entity, true, ref names, values);
+            PrepareNamesAndValuesEx(entity, true, ref names, ref values);
         }
 
         /// <summary>

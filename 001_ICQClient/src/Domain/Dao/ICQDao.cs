@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Dapper;
 using System.Data.SQLite;
-using ICQClientMain.Domain.Dao;
 
 namespace ICQClient.Domain.Dao
 {

@@ -1,6 +1,4 @@
 using ICQClient.Classes;
-using ICQClient.Database;
-using ICQClient.Domain.Entities;
 using System.Data.SQLite;
 
 namespace ICQClient.Domain.Dao

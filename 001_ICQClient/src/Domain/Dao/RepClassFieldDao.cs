@@ -1,4 +1,3 @@
-using ICQClient.Domain.Model;
 using System.Data.SQLite;
 
 namespace ICQClient.Domain.Dao

@@ -1,5 +1,4 @@
 using System.Data.SQLite;
-using ICQClient.Interfaces.Domain;
 using ICQClient.Classes;
 
 namespace ICQClient.Domain.Dao

@@ -1,6 +1,3 @@
-using ICQClient.Enumerations;
-using ICQClient.Helper;
-using ICQClient.Interface;
 using System.Data.SQLite;
 namespace ICQClient.Domain.Dao
 {

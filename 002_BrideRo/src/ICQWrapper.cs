@@ -32,49 +32,49 @@ namespace BrideRo
         #region Imports
 
         [DllImport("ICQInterface.dll", EntryPoint="Squaraus")]
-        internal static extern int Squaraus(ref object objObject);
+        internal static extern int Squaraus([MarshalAs(UnmanagedType.Struct)] ref object objObject);
 
         [DllImport("ICQInterface.dll", EntryPoint="Katoblepa")]
-        internal static extern int Katoblepa(ref object objObject);
+        internal static extern int Katoblepa([MarshalAs(UnmanagedType.Struct)] ref object objObject);
 
         [DllImport("ICQInterface.dll", EntryPoint="Sbarabaus")]
-        internal static extern int Sbarabaus(ref object objObject, ref object objString);
+        internal static extern int Sbarabaus([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="Giovane")]
-        internal static extern int Giovane(ref object objObject, ref object objString);
+        internal static extern int Giovane([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="SuperGiovane")]
-        internal static extern int SuperGiovane(ref object objObject, ref object objString);
+        internal static extern int SuperGiovane([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="Pinocchio")]
-        internal static extern int Pinocchio(ref object objObject, ref object objString);
+        internal static extern int Pinocchio([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="Jonathan")]
-        internal static extern int Jonathan(ref object objObject, ref object objString);
+        internal static extern int Jonathan([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="BimboGigi")]
-        internal static extern int BimboGigi(ref object objObject, ref object objString);
+        internal static extern int BimboGigi([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="Jurgen")]
-        internal static extern int Jurgen(ref object objObject, ref object objString);
+        internal static extern int Jurgen([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="Nico")]
-        internal static extern int Nico(ref object objObject, ref object objString);
+        internal static extern int Nico([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="Cobalto")]
-        internal static extern int Cobalto(ref object objObject, ref object objString);
+        internal static extern int Cobalto([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="Ted")]
-        internal static extern int Ted(ref object objObject, ref object objType, ref object objID, ref object objString);
+        internal static extern int Ted([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objType, [MarshalAs(UnmanagedType.Struct)] ref object objID, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="Ludmillo")]
-        internal static extern int Ludmillo(ref object objObject, ref object objString);
+        internal static extern int Ludmillo([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="Gualtiero")]
-        internal static extern int Gualtiero(ref object objObject, ref object objString);
+        internal static extern int Gualtiero([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
 
         [DllImport("ICQInterface.dll", EntryPoint="Francine")]
-        internal static extern int Francine(ref object objObject, ref object objString);
+        internal static extern int Francine([MarshalAs(UnmanagedType.Struct)] ref object objObject, [MarshalAs(UnmanagedType.Struct)] ref object objString);
         #endregion
 
         #region Public Methods

@@ -584,6 +584,8 @@ namespace ICQClient
                 // is refused, and the case is reported as no active config.
                 if (string.Compare(baseConfigFilePath, theOverridePath, true) != 0)
                 {
+                    // The plan's folder may not exist yet, and File.Copy does not create folders.
+                    System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(theOverridePath));
                     System.IO.File.Copy(baseConfigFilePath, theOverridePath, true);
                 }
                 else

@@ -89,13 +89,13 @@ namespace ICQClient.Tests
             Assert.Contains("SintesiClassi_C.xls", (string)res["message"]);
         }
 
-        private static object Feature(long id, string name)
+        internal static object Feature(long id, string name, bool mustBePresent = false)
         {
             return new
             {
                 ID = id, FEATUREID = 7, ORDER = 1, LOCKED = 0, PARENTID = 0, FEATURETYPE = 2, REVISION = 1,
                 FEATURENAME = name, FEATURECLASS = "C", FEATUREDESCR = "Classe " + name, TYPEOFBASE = "A", NUMERO = "1",
-                NAME = name, NOTE = "", STATUS = 0, MODE_MUSTBEPRESENT = false, MODE_OPTIONAL = false, MODE_DONOTIMPORT = false,
+                NAME = name, NOTE = "", STATUS = 0, MODE_MUSTBEPRESENT = mustBePresent, MODE_OPTIONAL = false, MODE_DONOTIMPORT = false,
                 FLAGS_CHECKONLY = false, FLAGS_CANHAVEEXTRAFIELDS = false, FLAGS_OBSOLETE = false, FLAGS_NAMEOUTOFSPECS = false,
                 FLAGS_IGNOREFEATURE = false, FLAGS_NOMETADATA = false, FLAGS_NOSUMMARYINFO = false, FLAGS_MUSTBETYPED = false
             };
@@ -134,7 +134,7 @@ namespace ICQClient.Tests
         {
             var controllers = new List<Tuple<string, string, string, Func<long, string, object>>>
             {
-                Tuple.Create("PATCfgFeature", "FEATURENAME", "FEATUREDESCR", (Func<long, string, object>)Feature),
+                Tuple.Create("PATCfgFeature", "FEATURENAME", "FEATUREDESCR", (Func<long, string, object>)((id, name) => Feature(id, name))),
                 Tuple.Create("PATCfgFeatureField", "FIELDNAME", "FIELDDESCR", (Func<long, string, object>)Field),
                 Tuple.Create("PATCfgFeatureFieldValue", "FIELDVALUE", "FIELDDESCR", (Func<long, string, object>)Value),
                 Tuple.Create("PATCfgFeatureTyper", "NAME", "NOTE", (Func<long, string, object>)Typer),

@@ -57,6 +57,8 @@ namespace ICQClient.Tests
             File.Copy(Path.Combine("Config", "ICQConfig_Base.xml"), Path.Combine("Config", "ICQConfig_Ovr.xml"), true);
             if (Directory.Exists("Report"))
                 Directory.Delete("Report", true);
+            foreach (string planFolder in Directory.GetDirectories("Config"))
+                Directory.Delete(planFolder, true);
             using (SQLiteConnection conn = DbCheckAndCreate.GetMainSqlConnection())
                 conn.Execute("DELETE FROM COMUNEPAT; DELETE FROM COMUNE; DELETE FROM PAT");
             Program.PAT_SetActiveConfig(0);

@@ -16,18 +16,13 @@ namespace ICQClient.Tests
 {
     /// <summary>The jobs that run through ICQWrapper and the engine, from the started server.</summary>
     [Collection("Server")]
-    public class EngineJobTests : IDisposable
+    public class EngineJobTests
     {
         private readonly ServerFixture m_server;
 
         public EngineJobTests(ServerFixture server)
         {
             m_server = server;
-            ServerFixture.Reset();
-        }
-
-        public void Dispose()
-        {
             ServerFixture.Reset();
         }
 

@@ -11,14 +11,9 @@ namespace ICQClient.Tests
 {
     /// <summary>The rules that the engine's jobs rest on, in the project's own code.</summary>
     [Collection("Server")]
-    public class EngineRuleTests : IDisposable
+    public class EngineRuleTests
     {
         public EngineRuleTests(ServerFixture server)
-        {
-            ServerFixture.Reset();
-        }
-
-        public void Dispose()
         {
             ServerFixture.Reset();
         }

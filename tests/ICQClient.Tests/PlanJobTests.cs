@@ -10,18 +10,13 @@ namespace ICQClient.Tests
 {
     /// <summary>Plans, municipalities, their links, the active plan and the Excel export, from the started server.</summary>
     [Collection("Server")]
-    public class PlanJobTests : IDisposable
+    public class PlanJobTests
     {
         private readonly ServerFixture m_server;
 
         public PlanJobTests(ServerFixture server)
         {
             m_server = server;
-            ServerFixture.Reset();
-        }
-
-        public void Dispose()
-        {
             ServerFixture.Reset();
         }
 

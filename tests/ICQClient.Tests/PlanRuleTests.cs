@@ -14,18 +14,13 @@ namespace ICQClient.Tests
 {
     /// <summary>The rules that the grids, links and exports rest on.</summary>
     [Collection("Server")]
-    public class PlanRuleTests : IDisposable
+    public class PlanRuleTests
     {
         private readonly ServerFixture m_server;
 
         public PlanRuleTests(ServerFixture server)
         {
             m_server = server;
-            ServerFixture.Reset();
-        }
-
-        public void Dispose()
-        {
             ServerFixture.Reset();
         }
 

@@ -13,18 +13,13 @@ namespace ICQClient.Tests
 {
     /// <summary>The report grids and the certification jobs, from the started server.</summary>
     [Collection("Server")]
-    public class ReportJobTests : IDisposable
+    public class ReportJobTests
     {
         private readonly ServerFixture m_server;
 
         public ReportJobTests(ServerFixture server)
         {
             m_server = server;
-            ServerFixture.Reset();
-        }
-
-        public void Dispose()
-        {
             ServerFixture.Reset();
         }
 

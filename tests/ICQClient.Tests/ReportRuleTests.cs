@@ -14,18 +14,13 @@ namespace ICQClient.Tests
 {
     /// <summary>The rules that the reports and the certification rest on.</summary>
     [Collection("Server")]
-    public class ReportRuleTests : IDisposable
+    public class ReportRuleTests
     {
         private readonly ServerFixture m_server;
 
         public ReportRuleTests(ServerFixture server)
         {
             m_server = server;
-            ServerFixture.Reset();
-        }
-
-        public void Dispose()
-        {
             ServerFixture.Reset();
         }
 

@@ -16,9 +16,9 @@ namespace ICQClient
             {
                 id = RouteParameter.Optional
             });
+            appBuilder.UseErrorPage();
             appBuilder.UseWebApi(httpConfiguration);
             appBuilder.UseStaticFiles("/Web");
-            appBuilder.UseErrorPage();
             // With no XML media types left, responses fall back to the JSON formatter.
             httpConfiguration.Formatters.XmlFormatter.SupportedMediaTypes.Clear();
         }

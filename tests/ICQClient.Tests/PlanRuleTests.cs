@@ -61,6 +61,8 @@ namespace ICQClient.Tests
             Assert.False(QueryParser.ParseQuery("FEATURENAME = 'a'").Match(new CfgFeature { FEATURENAME = "A" }));
             Assert.True(QueryParser.ParseQuery("UNKNOWN = 3").Match(new CfgFeature()));
             Assert.Null(QueryParser.ParseQuery("FEATURENAME = 'a b'").queryFields.SingleOrDefault());
+            Assert.Empty(QueryParser.ParseQuery("(FEATURENAME = ' a')").queryFields);
+            Assert.False(QueryParser.ParseQuery("NOTE = 'a'").Match(new CfgFeature()));
         }
 
         [Fact]

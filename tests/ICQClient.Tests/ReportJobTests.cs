@@ -44,8 +44,10 @@ namespace ICQClient.Tests
         {
             using (SQLiteConnection conn = DbCheckAndCreate.GetMainSqlConnection())
             {
-                new PATDao(conn).Insert(new PAT { NOME = nome, NUMPROTOCOLLO = protocollo, NUMARCHIVIO = archivio });
-                return new PATDao(conn).GetByWhere("NOME = '" + nome + "'").Single().ID;
+                PAT plan = new PAT { NOME = nome, NUMPROTOCOLLO = protocollo, NUMARCHIVIO = archivio };
+                new PATDao(conn).Insert(plan);
+                Assert.Equal(new PATDao(conn).GetByWhere("NOME = '" + nome + "'").Single().ID, plan.ID);
+                return plan.ID;
             }
         }
 
@@ -77,6 +79,10 @@ namespace ICQClient.Tests
                 Assert.Equal(HttpStatusCode.OK, m_server.Client.GetAsync(new Uri(new Uri(m_server.Client.BaseAddress, "Web/Home.html"), (string)export["fileUrl"])).Result.StatusCode);
             }
             Assert.Equal(1, (long)m_server.Get("api/PATReportFileEss")["list"].Single()["FS_ERRORS"]);
+            JToken generic = m_server.Get("api/PATReportGeneric")["list"].First();
+            generic["DESCRIPTION"] = "Nota";
+            Assert.True((bool)m_server.Send("PUT", "api/PATReportGeneric", generic)["success"]);
+            Assert.Equal("Nota", (string)m_server.Get("api/PATReportGeneric")["list"].First()["DESCRIPTION"]);
             Assert.True((bool)m_server.Get("api/PATReportClassEss")["list"].Single()["NO_SHP"]);
         }
 

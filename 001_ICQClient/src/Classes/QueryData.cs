@@ -14,11 +14,15 @@ namespace ICQClient.Classes
         public object fieldValue { get; set; }
 
         /// <summary>
-        /// value must not be null, and fieldValue must not be null. Unknown operators give false.
+        /// fieldValue must not be null. A null value matches no condition. Unknown operators give
+        /// false.
         /// </summary>
         public bool Match(object value)
         {
             bool result = false;
+
+            if (value == null)
+                return result;
 
             var vType = value.GetType();
 

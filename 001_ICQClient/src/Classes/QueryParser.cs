@@ -177,10 +177,9 @@ namespace ICQClient.Classes
                         portion = portion.Substring(0, portion.Length - 1);
                     }
 
-                    if (portion.StartsWith("'") && portion.EndsWith("'"))
+                    // The token "'" alone is no quoted string and is skipped.
+                    if (portion.Length > 1 && portion.StartsWith("'") && portion.EndsWith("'"))
                     {
-                        // For the token "'" alone, StartsWith and EndsWith both hold and Length-2
-                        // is negative, which throws.
                         noValue = portion.Substring(1, portion.Length - 2);
                         result = true;
                         

@@ -39,7 +39,7 @@ namespace ICQClient.Controllers
         public FakeResult Post([FromBody]SimpleModel value)
         {
             FakeResult res = new FakeResult();
-            string path = value.pat_path;
+            string path = value?.pat_path;
             int prevConfig;
             ICQWrapper wrapper = null;
             ICQResult result;

@@ -69,6 +69,11 @@ namespace ICQClient.Controllers
                                     }
                                 }
                             }
+                            else
+                            {
+                                message = "Comune non trovato !";
+                                success = false;
+                            }
                         }
                         //
                         if (success)
@@ -121,6 +126,11 @@ namespace ICQClient.Controllers
                                         dao1.Delete(obj);
                                     }
                                 }
+                            }
+                            else
+                            {
+                                message = "Comune non trovato !";
+                                success = false;
                             }
                         }
                         //

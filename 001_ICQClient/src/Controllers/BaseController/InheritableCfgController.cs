@@ -112,7 +112,7 @@ namespace ICQClient.Controllers.BaseController
                 string doWork = data.task;
                 if (String.IsNullOrEmpty(doWork))
                 {
-                    using (SQLiteConnection conn = DbCheckAndCreate.GetMainSqlConnection())
+                    using (SQLiteConnection conn = DbCheckAndCreate.GetDBSqlConnection(m_DBIdentifier))
                     {
                         // tento insert solo se manca l'ID
                         if (data.ID == -1)
@@ -153,7 +153,7 @@ namespace ICQClient.Controllers.BaseController
 
             try
             {
-                using (SQLiteConnection conn = DbCheckAndCreate.GetMainSqlConnection())
+                using (SQLiteConnection conn = DbCheckAndCreate.GetDBSqlConnection(m_DBIdentifier))
                 {
                     // tento update solo se c'è l'ID
                     if (data.ID != -1)
@@ -180,7 +180,7 @@ namespace ICQClient.Controllers.BaseController
 
             try
             {
-                using (SQLiteConnection conn = DbCheckAndCreate.GetMainSqlConnection())
+                using (SQLiteConnection conn = DbCheckAndCreate.GetDBSqlConnection(m_DBIdentifier))
                 {
                     // tento delete solo se c'è l'ID
                     if (data.ID != -1)

@@ -18,7 +18,7 @@ namespace ICQClient.Controllers.BaseController
 {
     public abstract class InheritableController : ApiController
     {
-        protected static int m_DBIdentifier = -1;
+        protected int m_DBIdentifier = -1;
 
         protected abstract BaseDao Dao(SQLiteConnection conn);
         protected abstract void DoInsert(SQLiteConnection conn, object data);
@@ -250,7 +250,7 @@ namespace ICQClient.Controllers.BaseController
                                         cellDef_TableTitle.SetCellType(CellType.Numeric);
                                         cellDef_TableTitle.CellStyle = cellStyleDef_HeaderText;
                                         if (bindIt != null)
-                                            cellDef_TableTitle.SetCellValue(Convert.ToInt32(bindIt));
+                                            cellDef_TableTitle.SetCellValue(Convert.ToInt64(bindIt));
                                         else
                                             cellDef_TableTitle.SetCellValue(0);
                                         break;

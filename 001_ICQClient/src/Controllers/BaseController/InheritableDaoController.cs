@@ -96,7 +96,7 @@ namespace ICQClient.Controllers.BaseController
             
             try
             {
-                using (SQLiteConnection conn = DbCheckAndCreate.GetDBSqlConnection(InheritableController.m_DBIdentifier))
+                using (SQLiteConnection conn = DbCheckAndCreate.GetDBSqlConnection(m_DBIdentifier))
                 {
                     
 
@@ -153,7 +153,7 @@ namespace ICQClient.Controllers.BaseController
                     case "":
                     case null:
                         #region Insert
-                        using (SQLiteConnection conn = DbCheckAndCreate.GetMainSqlConnection())
+                        using (SQLiteConnection conn = DbCheckAndCreate.GetDBSqlConnection(m_DBIdentifier))
                         {
                             if (data.ID == -1)
                             {
@@ -192,7 +192,7 @@ namespace ICQClient.Controllers.BaseController
             
             try
             {                
-                using ( SQLiteConnection conn = DbCheckAndCreate.GetMainSqlConnection() )
+                using ( SQLiteConnection conn = DbCheckAndCreate.GetDBSqlConnection(m_DBIdentifier) )
                 {
                     if (data.ID != -1)
                     {
@@ -220,7 +220,7 @@ namespace ICQClient.Controllers.BaseController
             
             try
             {                
-                using (SQLiteConnection conn = DbCheckAndCreate.GetMainSqlConnection())
+                using (SQLiteConnection conn = DbCheckAndCreate.GetDBSqlConnection(m_DBIdentifier))
                 {
 
                     if (data.ID != -1)

@@ -88,6 +88,7 @@ namespace ICQClient.Domain.Dao
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 

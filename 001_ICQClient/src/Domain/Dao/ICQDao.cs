@@ -180,11 +180,14 @@ namespace ICQClient.Domain.Dao
             BaseType bse = (BaseType)entity;
             string sets = FieldsToValueNames_Insert(names);
 
+            // The new row's ID is kept by the open connection only, so it stays open for the
+            // caller to dispose.
+            if (m_connection.State != System.Data.ConnectionState.Open)
+                m_connection.Open();
             ret_val = m_connection.Execute("INSERT INTO " + m_tableName + " (" + names + ") values (" + sets + ")", values);
-            // The stored entity's ID is always set to -1 after an insert, whatever ID the database
-            // gave the new row.
+            // The stored entity takes the ID the database gave the new row.
             if(bse!= null)
-                bse.ID = -1;
+                bse.ID = m_connection.LastInsertRowId;
             return ret_val;
         }
 

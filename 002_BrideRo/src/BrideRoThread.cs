@@ -9,7 +9,7 @@ namespace BrideRo
     public class 
     ICQThreadState
     {
-        public bool isCompleted;        
+        public volatile bool isCompleted;        
     }
     
     public class ICQThread : IDisposable

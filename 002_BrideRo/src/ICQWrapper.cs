@@ -343,13 +343,14 @@ namespace BrideRo
         {
             int retVal;
             // On any non-zero code, the native status is read and its lasterror text is thrown, so
-            // the caller gets a message instead of a code.
+            // the caller gets a message instead of a code; with no native instance there is no
+            // status, and the message says so.
             if ((retVal = SetConfig(ref icqConfig)) != (int)0)
             {
                 ICQStatus icqStatus = null;
                 this.GetMTStatus(ref icqStatus);
 
-                throw new Exception(icqStatus.lasterror);
+                throw new Exception(icqStatus != null ? icqStatus.lasterror : "Processo non inizializzato !");
             }
             return retVal;
         }
@@ -425,7 +426,7 @@ namespace BrideRo
                 ICQStatus icqStatus = null;
                 this.GetMTStatus(ref icqStatus);
 
-                throw new Exception(icqStatus.lasterror);
+                throw new Exception(icqStatus != null ? icqStatus.lasterror : "Processo non inizializzato !");
             }
             return retVal;
         }
@@ -881,6 +882,7 @@ namespace BrideRo
 
         public void Dispose()
         {
+            this.Finalize();
         }
         #endregion
     }

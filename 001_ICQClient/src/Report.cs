@@ -109,7 +109,7 @@ namespace ICQClient
         /// </summary>
         protected static void UpdateReport(SQLiteConnection connection, List<ICQReport_Generic> icqReports)
         {
-            // The DAO works on the caller's connection and does not open or close it.
+            // The DAO works on the caller's connection; its inserts open it, and it never closes it.
             RepGenericDao repGenericDao = new RepGenericDao(connection);
             repGenericDao.DeleteAll();
             foreach (ICQReport_Generic issEND in icqReports)

@@ -752,7 +752,7 @@ namespace ICQClient
                             // Nessuna configurazione Q.C. attiva
                             PAT_CheckActiveConfigStatus();
 
-                            string certificationPath = Path.Combine(patRootDirectory, @"d_RelazioniElaborati\d99_IQ4Client");
+                            string certificationPath = Path.Combine(patRootDirectory, ICQCertification.ICQC_d99_Path);
 
                             string srcPath, dstPath, srcFilePath, dstFilePath, dbFilePath, overrideConfigPath, ovrFilePath, dbFileDir;
                             string fileName;
@@ -761,7 +761,7 @@ namespace ICQClient
 
                             overrideConfigPath = Path.GetDirectoryName(activeFilePath);
 
-                            dbFilePath = DbCheckAndCreate.GetDBFilePath(10);
+                            dbFilePath = DbCheckAndCreate.GetDBFilePath(DBIdentifier.DB_REPORT);
                             dbFileDir = Path.GetDirectoryName(dbFilePath);
 
                             // The destination folders may not exist yet for a newly active plan,
@@ -826,7 +826,7 @@ namespace ICQClient
                     throw new Exception("Per pubblicare la certificazione è richiesta una licenza specifica vincolata sulla postazione !<br><br>Contattare il fornitore dell'applicazione per ulteriori dettagli");
                 }
 
-                string certificationPath = Path.Combine(patRootDirectory, @"d_RelazioniElaborati\d99_IQ4Client");
+                string certificationPath = Path.Combine(patRootDirectory, ICQCertification.ICQC_d99_Path);
                 if (Directory.Exists(certificationPath) == false)
                     Directory.CreateDirectory(certificationPath);
 
@@ -851,7 +851,7 @@ namespace ICQClient
                 // any message.
                 strExpl1 = "<br><br>Verificare correttezza del percorso specificato !";
 
-                dbFilePath = DbCheckAndCreate.GetDBFilePath(10);
+                dbFilePath = DbCheckAndCreate.GetDBFilePath(DBIdentifier.DB_REPORT);
 
                 fileName = "d9901020_IQ4DBControllo.sqllite";
                 filePath = Path.Combine(certificationPath, fileName);
@@ -890,7 +890,7 @@ namespace ICQClient
             try
             {
 
-                using (SQLiteConnection dica = DbCheckAndCreate.GetDBSqlConnection(10))
+                using (SQLiteConnection dica = DbCheckAndCreate.GetDBSqlConnection(DBIdentifier.DB_REPORT))
                 {
                     RepGenericDao repGenDao = new RepGenericDao(dica);
                     List<RepGeneric> roots = repGenDao.GetByWhere(null);
@@ -908,22 +908,22 @@ namespace ICQClient
                         {
                             // Only the low 16 bits pick the check. Each of the five values sets
                             // its own bit, and duplicates do not change the result.
-                            long errLow = (one.ERRORID & 0xffff);
+                            long errLow = (one.ERRORID & ICQCertification.STATUS_IMPORT_MASK);
                             switch (errLow)
                             {
-                                case 0xf200:
+                                case ICQCertification.STATUS_IMPORT_INIT:
                                     sevMask |= 0x00000001;
                                     break;
-                                case 0xf210:
+                                case ICQCertification.STATUS_IMPORT_DLLREV:
                                     sevMask |= 0x00000100;
                                     break;
-                                case 0xf220:
+                                case ICQCertification.STATUS_IMPORT_XMLREV:
                                     sevMask |= 0x00001000;
                                     break;
-                                case 0xf240:
+                                case ICQCertification.STATUS_IMPORT_CHECKSUM:
                                     sevMask |= 0x00010000;
                                     break;
-                                case 0xf280:
+                                case ICQCertification.STATUS_IMPORT_COMPLETED:
                                     sevMask |= 0x10000000;
                                     break;
                                 default:

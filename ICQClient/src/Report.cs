@@ -22,7 +22,7 @@ namespace ICQClient
             ICQParser parser = null;
             // One connection is shared by all four table updates and is disposed when the method
             // ends, even if one of them throws.
-            using (SQLiteConnection connection = DbCheckAndCreate.GetDBSqlConnection(10))
+            using (SQLiteConnection connection = DbCheckAndCreate.GetDBSqlConnection(DBIdentifier.DB_REPORT))
             {
                 try
                 {

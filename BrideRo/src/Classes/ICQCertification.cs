@@ -442,37 +442,37 @@ namespace BrideRo.Classes
 
                         fileRes.error_GENERIC = fileRes.error_GENERIC + 1;
                         break;
-                    case 32:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_CTRL_NOME:
                         fileRes.error_CTRL_NOME = fileRes.error_CTRL_NOME + 1;
                         break;
-                    case 33:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_CTRL_PATH:
                         fileRes.error_CTRL_PATH = fileRes.error_CTRL_PATH + 1;
                         break;
-                    case 34:   // trovato un errore codcarto // IQ_ERROR_CTRL_GRUPPO
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_COD_GRP:   // trovato un errore codcarto // IQ_ERROR_CTRL_GRUPPO
                         fileRes.error_ERR_COD_GRP = fileRes.error_ERR_COD_GRP + 1;
                         break;
-                    case 35:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_COD_MAT:
                         fileRes.error_ERR_COD_MAT = fileRes.error_ERR_COD_MAT + 1;
                         break;
-                    case 36:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_COD_TEMA:
                         fileRes.error_ERR_COD_TEMA = fileRes.error_ERR_COD_TEMA + 1;
                         break;
-                    case 37:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_COD_CLASSE:
                         fileRes.error_ERR_COD_CLASSE = fileRes.error_ERR_COD_CLASSE + 1;
                         break;
-                    case 38:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_COD_PRIMIT:
                         fileRes.error_ERR_COD_PRIMIT = fileRes.error_ERR_COD_PRIMIT + 1;
                         break;
-                    case 39:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_TIPOLOGIA:
                         fileRes.error_ERR_TIPOLOGIA = fileRes.error_ERR_TIPOLOGIA + 1;
                         break;
-                    case 40:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_NO_COOR:
                         fileRes.error_NO_COOR = fileRes.error_NO_COOR + 1;
                         break;
-                    case 41:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_NO_DATO:
                         fileRes.error_NO_DATO = fileRes.error_NO_DATO + 1;
                         break;
-                    case 42:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_NO_METADATO:
                         fileRes.error_NO_METADATO = fileRes.error_NO_METADATO + 1;
                         break;
                 }
@@ -593,86 +593,86 @@ namespace BrideRo.Classes
                     default:    // un errore generico deve avere la caratteristica di poter essere un file da consegnare
                         classRes.error_GENERIC = classRes.error_GENERIC + 1;
                         break;
-                    case 32:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_CTRL_NOME:
                         classRes.error_CTRL_NOME = classRes.error_CTRL_NOME + 1;
                         break;
-                    case 33:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_CTRL_PATH:
                         classRes.error_CTRL_PATH = classRes.error_CTRL_PATH + 1;
                         break;
-                    case 34:	   // trovato un errore codcarto // IQ_ERROR_CTRL_GRUPPO
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_COD_GRP:	   // trovato un errore codcarto // IQ_ERROR_CTRL_GRUPPO
                         classRes.error_ERR_COD_GRP = classRes.error_ERR_COD_GRP + 1;
                         break;
-                    case 35:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_COD_MAT:
                         classRes.error_ERR_COD_MAT = classRes.error_ERR_COD_MAT + 1;
                         break;
-                    case 36:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_COD_TEMA:
                         classRes.error_ERR_COD_TEMA = classRes.error_ERR_COD_TEMA + 1;
                         break;
-                    case 37:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_COD_CLASSE:
                         classRes.error_ERR_COD_CLASSE = classRes.error_ERR_COD_CLASSE + 1;
                         break;
-                    case 38:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_COD_PRIMIT:
                         classRes.error_ERR_COD_PRIMIT = classRes.error_ERR_COD_PRIMIT + 1;
                         break;
-                    case 39:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_ERR_TIPOLOGIA:
                         classRes.error_ERR_TIPOLOGIA = classRes.error_ERR_TIPOLOGIA + 1;
                         break;
-                    case 40:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_NO_COOR:
                         classRes.error_NO_COOR = classRes.error_NO_COOR + 1;
                         break;
-                    case 41:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_NO_DATO:
                         classRes.error_NO_DATO = classRes.error_NO_DATO + 1;
                         break;
-                    case 42:
+                    case ICQResultErrorTypes.PEET_INGR_SHP_NO_METADATO:
                         classRes.error_NO_METADATO = classRes.error_NO_METADATO + 1;
                         break;
-                    case 49:
+                    case ICQResultErrorTypes.PEET_INGR_DBF_ERR_VALPRED:
                         classRes.error_ERR_VALPRED = classRes.error_ERR_VALPRED + 1;
                         break;
-                    case 50:          // IQ_ERROR_CTRL_DOMINIO / This is here for backward compatibility but is not used anymore
+                    case ICQResultErrorTypes.PEET_INGR_DBF_ERR_DOM:          // IQ_ERROR_CTRL_DOMINIO / This is here for backward compatibility but is not used anymore
                         classRes.error_ERR_DOM = classRes.error_ERR_DOM + 1;
                         break;
-                    case 51:
+                    case ICQResultErrorTypes.PEET_INGR_DBF_NO_FIELD:
                         classRes.error_NO_FIELD = classRes.error_NO_FIELD + 1;
                         break;
-                    case 52:
+                    case ICQResultErrorTypes.PEET_INGR_DBF_RR_POSIZIONE:
                         classRes.error_RR_POSIZIONE = classRes.error_RR_POSIZIONE + 1;
                         break;
-                    case 53:
+                    case ICQResultErrorTypes.PEET_INGR_DBF_NULL_VALDOM:
                         classRes.error_NULL_VALDOM = classRes.error_NULL_VALDOM + 1;
                         break;
                     // xml import errors
-                    case 64:
+                    case ICQResultErrorTypes.PEET_INGR_XML_ERR_00:
                         classRes.error_XML_ERR_00 = classRes.error_XML_ERR_00 + 1;
                         break;
-                    case 65:
+                    case ICQResultErrorTypes.PEET_INGR_XML_ERR_01:
                         classRes.error_XML_ERR_01 = classRes.error_XML_ERR_01 + 1;
                         break;
-                    case 66:
+                    case ICQResultErrorTypes.PEET_INGR_XML_ERR_02:
                         classRes.error_XML_ERR_02 = classRes.error_XML_ERR_02 + 1;
                         break;
-                    case 67:
+                    case ICQResultErrorTypes.PEET_INGR_XML_ERR_03:
                         classRes.error_XML_ERR_03 = classRes.error_XML_ERR_03 + 1;
                         break;
-                    case 68:
+                    case ICQResultErrorTypes.PEET_INGR_XML_ERR_04:
                         classRes.error_XML_ERR_04 = classRes.error_XML_ERR_04 + 1;
                         break;
-                    case 69:
+                    case ICQResultErrorTypes.PEET_INGR_XML_ERR_05:
                         classRes.error_XML_ERR_05 = classRes.error_XML_ERR_05 + 1;
                         break;
-                    case 70:
+                    case ICQResultErrorTypes.PEET_INGR_XML_ERR_06:
                         classRes.error_XML_ERR_06 = classRes.error_XML_ERR_06 + 1;
                         break;
-                    case 71:
+                    case ICQResultErrorTypes.PEET_INGR_XML_ERR_07:
                         classRes.error_XML_ERR_07 = classRes.error_XML_ERR_07 + 1;
                         break;
-                    case 72:
+                    case ICQResultErrorTypes.PEET_INGR_XML_ERR_08:
                         classRes.error_XML_ERR_08 = classRes.error_XML_ERR_08 + 1;
                         break;
-                    case 73:
+                    case ICQResultErrorTypes.PEET_INGR_XML_ERR_09:
                         classRes.error_XML_ERR_09 = classRes.error_XML_ERR_09 + 1;
                         break;
-                    case 153:
+                    case ICQResultErrorTypes.PEET_CONFIGURATION:
                         classRes.error_CONFIGURATION = classRes.error_CONFIGURATION + 1;
                         break;
                 }
@@ -788,19 +788,19 @@ namespace BrideRo.Classes
                     default:	// un errore generico deve avere la caratteristica di poter essere un file da consegnare
                         fieldRes.error_GENERIC = fieldRes.error_GENERIC + 1;
                         break;
-                    case 49:
+                    case ICQResultErrorTypes.PEET_INGR_DBF_ERR_VALPRED:
                         fieldRes.error_ERR_VALPRED = fieldRes.error_ERR_VALPRED + 1;
                         break;
-                    case 50:		   // IQ_ERROR_CTRL_DOMINIO / This is here for backward compatibility but is not used anymore
+                    case ICQResultErrorTypes.PEET_INGR_DBF_ERR_DOM:		   // IQ_ERROR_CTRL_DOMINIO / This is here for backward compatibility but is not used anymore
                         fieldRes.error_ERR_DOM = fieldRes.error_ERR_DOM + 1;
                         break;
-                    case 51:
+                    case ICQResultErrorTypes.PEET_INGR_DBF_NO_FIELD:
                         fieldRes.error_NO_FIELD = fieldRes.error_NO_FIELD + 1;
                         break;
-                    case 52:
+                    case ICQResultErrorTypes.PEET_INGR_DBF_RR_POSIZIONE:
                         fieldRes.error_RR_POSIZIONE = fieldRes.error_RR_POSIZIONE + 1;
                         break;
-                    case 53:
+                    case ICQResultErrorTypes.PEET_INGR_DBF_NULL_VALDOM:
 				        fieldRes.error_NULL_VALDOM = fieldRes.error_NULL_VALDOM + 1;
 				        break;
                 }

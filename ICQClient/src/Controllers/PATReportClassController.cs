@@ -13,8 +13,7 @@ namespace ICQClient.Controllers
 	{
 		public PATReportClassController() : base()
 		{
-			// Makes this controller use database identifier 10 instead of the base default.
-			m_DBIdentifier = 10;
+			m_DBIdentifier = DBIdentifier.DB_REPORT;
 		}
 
 		protected override dapperDao.BaseDao Dao(SQLiteConnection conn)

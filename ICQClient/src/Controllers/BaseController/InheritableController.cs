@@ -37,7 +37,7 @@ namespace ICQClient.Controllers.BaseController
 
         public InheritableController()
         {
-            m_DBIdentifier = 0;
+            m_DBIdentifier = DBIdentifier.DB_MAIN;
         }
 
         protected virtual string TABName()
@@ -103,7 +103,7 @@ namespace ICQClient.Controllers.BaseController
                     int c_row = 0;
 
                     NPOI.HSSF.UserModel.HSSFFont fontDef_TableTitle = (NPOI.HSSF.UserModel.HSSFFont)wbDef.CreateFont();
-                    fontDef_TableTitle.Boldweight = (short)700;     // FontBoldWeight.Bold;
+                    fontDef_TableTitle.Boldweight = (short)FontBoldWeight.Bold;
                     // Título
                     NPOI.HSSF.UserModel.HSSFCellStyle cellStyleDef_TableTitle = (NPOI.HSSF.UserModel.HSSFCellStyle)wbDef.CreateCellStyle();
                     cellStyleDef_TableTitle.SetFont(fontDef_TableTitle);
@@ -121,7 +121,7 @@ namespace ICQClient.Controllers.BaseController
                     cellDef_TableTitle.CellStyle = cellStyleDef_TableTitle;
 
                     NPOI.HSSF.UserModel.HSSFFont fontDef_HeaderDef = (NPOI.HSSF.UserModel.HSSFFont)wbDef.CreateFont();
-                    fontDef_HeaderDef.Boldweight = (short)700;      // FontBoldWeight.Bold;
+                    fontDef_HeaderDef.Boldweight = (short)FontBoldWeight.Bold;
                     NPOI.HSSF.UserModel.HSSFCellStyle cellStyleDef_HeaderDef = (NPOI.HSSF.UserModel.HSSFCellStyle)wbDef.CreateCellStyle();
                     cellStyleDef_HeaderDef.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;      // BorderStyle
                     cellStyleDef_HeaderDef.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
@@ -154,7 +154,7 @@ namespace ICQClient.Controllers.BaseController
                     cellStyleDef_HeaderText.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
                     cellStyleDef_HeaderText.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
                     NPOI.HSSF.UserModel.HSSFFont fontDef_HeaderText = (NPOI.HSSF.UserModel.HSSFFont)wbDef.CreateFont();
-                    fontDef_HeaderText.Boldweight = (short)400;     // FontBoldWeight.None;
+                    fontDef_HeaderText.Boldweight = (short)FontBoldWeight.Normal;
                     cellStyleDef_HeaderText.SetFont(fontDef_HeaderText);
 
                     NPOI.HSSF.UserModel.HSSFCellStyle cellStyleDef_HeaderNumber = (NPOI.HSSF.UserModel.HSSFCellStyle)wbDef.CreateCellStyle();

@@ -266,17 +266,17 @@ namespace ICQClient.Domain.Dao
         /// </summary>
         protected void ParseFlags(int flags, CfgFeature entity)
         {
-            entity.MODE_MUSTBEPRESENT = (flags & 1) != 0;
-            entity.MODE_OPTIONAL = (flags & 2) != 0;
-            entity.MODE_DONOTIMPORT = (flags & 4) != 0;
-            entity.FLAGS_CHECKONLY = (flags & 8) != 0;
-            entity.FLAGS_CANHAVEEXTRAFIELDS = (flags & 32) != 0;
-            entity.FLAGS_OBSOLETE = (flags & 128) != 0;
-            entity.FLAGS_NAMEOUTOFSPECS = (flags & 64) != 0;
-            entity.FLAGS_IGNOREFEATURE = (flags & 4096) != 0;
-            entity.FLAGS_NOMETADATA = (flags & 8192) != 0;
-            entity.FLAGS_NOSUMMARYINFO = (flags & 16384) != 0;
-            entity.FLAGS_MUSTBETYPED = (flags & 65536) != 0;
+            entity.MODE_MUSTBEPRESENT = (flags & ICQConfigFeatureFlags.MODE_MUSTBEPRESENT) != 0;
+            entity.MODE_OPTIONAL = (flags & ICQConfigFeatureFlags.MODE_OPTIONAL) != 0;
+            entity.MODE_DONOTIMPORT = (flags & ICQConfigFeatureFlags.MODE_DONOTIMPORT) != 0;
+            entity.FLAGS_CHECKONLY = (flags & ICQConfigFeatureFlags.MODE_CHECKONLY) != 0;
+            entity.FLAGS_CANHAVEEXTRAFIELDS = (flags & ICQConfigFeatureFlags.FLAGS_CANHAVEEXTRAFIELDS) != 0;
+            entity.FLAGS_OBSOLETE = (flags & ICQConfigFeatureFlags.FLAGS_OBSOLETE) != 0;
+            entity.FLAGS_NAMEOUTOFSPECS = (flags & ICQConfigFeatureFlags.FLAGS_NAMEOUTOFSPECS) != 0;
+            entity.FLAGS_IGNOREFEATURE = (flags & ICQConfigFeatureFlags.FLAGS_IGNOREFEATURE) != 0;
+            entity.FLAGS_NOMETADATA = (flags & ICQConfigFeatureFlags.FLAGS_NOMETADATA) != 0;
+            entity.FLAGS_NOSUMMARYINFO = (flags & ICQConfigFeatureFlags.FLAGS_NOSUMMARYINFO) != 0;
+            entity.FLAGS_MUSTBETYPED = (flags & ICQConfigFeatureFlags.FLAGS_MUSTBETYPED) != 0;
         }
 
         /// <summary>
@@ -288,17 +288,17 @@ namespace ICQClient.Domain.Dao
         {
             int ret = 0;
 
-            if (entity.MODE_MUSTBEPRESENT) ret |= 1;
-            if (entity.MODE_OPTIONAL) ret |= 2;
-            if (entity.MODE_DONOTIMPORT) ret |= 4;
-            if (entity.FLAGS_CHECKONLY) ret |= 8;
-            if (entity.FLAGS_CANHAVEEXTRAFIELDS) ret |= 32;
-            if (entity.FLAGS_OBSOLETE) ret |= 128;
-            if (entity.FLAGS_NAMEOUTOFSPECS) ret |= 64;
-            if (entity.FLAGS_IGNOREFEATURE) ret |= 4096;
-            if (entity.FLAGS_NOMETADATA) ret |= 8192;
-            if (entity.FLAGS_NOSUMMARYINFO) ret |= 16384;
-            if (entity.FLAGS_MUSTBETYPED) ret |= 65536;
+            if (entity.MODE_MUSTBEPRESENT) ret |= ICQConfigFeatureFlags.MODE_MUSTBEPRESENT;
+            if (entity.MODE_OPTIONAL) ret |= ICQConfigFeatureFlags.MODE_OPTIONAL;
+            if (entity.MODE_DONOTIMPORT) ret |= ICQConfigFeatureFlags.MODE_DONOTIMPORT;
+            if (entity.FLAGS_CHECKONLY) ret |= ICQConfigFeatureFlags.MODE_CHECKONLY;
+            if (entity.FLAGS_CANHAVEEXTRAFIELDS) ret |= ICQConfigFeatureFlags.FLAGS_CANHAVEEXTRAFIELDS;
+            if (entity.FLAGS_OBSOLETE) ret |= ICQConfigFeatureFlags.FLAGS_OBSOLETE;
+            if (entity.FLAGS_NAMEOUTOFSPECS) ret |= ICQConfigFeatureFlags.FLAGS_NAMEOUTOFSPECS;
+            if (entity.FLAGS_IGNOREFEATURE) ret |= ICQConfigFeatureFlags.FLAGS_IGNOREFEATURE;
+            if (entity.FLAGS_NOMETADATA) ret |= ICQConfigFeatureFlags.FLAGS_NOMETADATA;
+            if (entity.FLAGS_NOSUMMARYINFO) ret |= ICQConfigFeatureFlags.FLAGS_NOSUMMARYINFO;
+            if (entity.FLAGS_MUSTBETYPED) ret |= ICQConfigFeatureFlags.FLAGS_MUSTBETYPED;
 
             return ret;
         }

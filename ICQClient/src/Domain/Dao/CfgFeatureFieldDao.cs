@@ -247,103 +247,31 @@ namespace ICQClient.Domain.Dao
         protected void ParseFlags(int flags, CfgFeatureField entity)
         {
             int keyuserdefinedvalue = 0;
-            bool vALUECANBENULL;
-            bool vALUECANBEEMPTY;
-            bool vALUEALLOWANYSIZE;
-            bool tYPEKEYFIELD;
-            bool mODECOMBO;
-            bool mODEFORMULA;
-            bool fLAGSOPTIONAL;
-            bool fLAGSMUSTBEINORDER;
-            if ((flags & 1) == 0)
-            {
-                vALUECANBENULL = false;
-            }
-            else
-            {
-                vALUECANBENULL = true;
-            }
-            entity.VALUE_CANBENULL = vALUECANBENULL;
-            if ((flags & 2) == 0)
-            {
-                vALUECANBEEMPTY = false;
-            }
-            else
-            {
-                vALUECANBEEMPTY = true;
-            }
-            entity.VALUE_CANBEEMPTY = vALUECANBEEMPTY;
-            if ((flags & 4) == 0)
-            {
-                vALUEALLOWANYSIZE = false;
-            }
-            else
-            {
-                vALUEALLOWANYSIZE = true;
-            }
-            entity.VALUE_ALLOWANYSIZE = vALUEALLOWANYSIZE;
-            if ((flags & 256) == 0)
-            {
-                tYPEKEYFIELD = false;
-            }
-            else
-            {
-                tYPEKEYFIELD = true;
-            }
-            entity.TYPE_KEYFIELD = tYPEKEYFIELD;
-            if ((flags & 1024) == 0)
-            {
-                mODECOMBO = false;
-            }
-            else
-            {
-                mODECOMBO = true;
-            }
-            entity.MODE_COMBO = mODECOMBO;
-            if ((flags & 2048) == 0)
-            {
-                mODEFORMULA = false;
-            }
-            else
-            {
-                mODEFORMULA = true;
-            }
-            entity.MODE_FORMULA = mODEFORMULA;
-            if ((flags & 65536) == 0)
-            {
-                fLAGSOPTIONAL = false;
-            }
-            else
-            {
-                fLAGSOPTIONAL = true;
-            }
-            entity.FLAGS_OPTIONAL = fLAGSOPTIONAL;
+            entity.VALUE_CANBENULL = (flags & ICQConfigFieldFlags.VALUE_CANBENULL) != 0;
+            entity.VALUE_CANBEEMPTY = (flags & ICQConfigFieldFlags.VALUE_CANBEEMPTY) != 0;
+            entity.VALUE_ALLOWANYSIZE = (flags & ICQConfigFieldFlags.VALUE_ALLOWANYSIZE) != 0;
+            entity.TYPE_KEYFIELD = (flags & ICQConfigFieldFlags.TYPE_KEYFIELD) != 0;
+            entity.MODE_COMBO = (flags & ICQConfigFieldFlags.MODE_COMBO) != 0;
+            entity.MODE_FORMULA = (flags & ICQConfigFieldFlags.MODE_FORMULA) != 0;
+            entity.FLAGS_OPTIONAL = (flags & ICQConfigFieldFlags.FLAGS_OPTIONAL) != 0;
             // MUSTBEINORDER uses bit 16, which sits between the value bits (1, 2, 4) and the type
             // bit (256). It is not in ascending order with the others.
-            if ((flags & 16) == 0)
-            {
-                fLAGSMUSTBEINORDER = false;
-            }
-            else
-            {
-                fLAGSMUSTBEINORDER = true;
-            }
-            entity.FLAGS_MUSTBEINORDER = fLAGSMUSTBEINORDER;
+            entity.FLAGS_MUSTBEINORDER = (flags & ICQConfigFieldFlags.FLAGS_MUSTBEINORDER) != 0;
             // Bits 0x100000 to 0x800000 carry KEYUSERDEFINEDVALUE as a 4-bit number. For example,
             // flags 0x500000 give 1 + 4 = 5, so the value is always 0 to 15.
-            if ((flags & 0x100000) != 0)
+            if ((flags & ICQConfigFieldFlags.KEY_USERDEFINED1) != 0)
             {
                 keyuserdefinedvalue++;
             }
-            if ((flags & 0x200000) != 0)
+            if ((flags & ICQConfigFieldFlags.KEY_USERDEFINED2) != 0)
             {
                 keyuserdefinedvalue += 2;
             }
-            if ((flags & 0x400000) != 0)
+            if ((flags & ICQConfigFieldFlags.KEY_USERDEFINED4) != 0)
             {
                 keyuserdefinedvalue += 4;
             }
-            if ((flags & 0x800000) != 0)
+            if ((flags & ICQConfigFieldFlags.KEY_USERDEFINED8) != 0)
             {
                 keyuserdefinedvalue += 8;
             }
@@ -360,54 +288,54 @@ namespace ICQClient.Domain.Dao
             int merged = 0;
             if (entity.VALUE_CANBENULL)
             {
-                merged |= 1;
+                merged |= ICQConfigFieldFlags.VALUE_CANBENULL;
             }
             if (entity.VALUE_CANBEEMPTY)
             {
-                merged |= 2;
+                merged |= ICQConfigFieldFlags.VALUE_CANBEEMPTY;
             }
             if (entity.VALUE_ALLOWANYSIZE)
             {
-                merged |= 4;
+                merged |= ICQConfigFieldFlags.VALUE_ALLOWANYSIZE;
             }
             if (entity.TYPE_KEYFIELD)
             {
-                merged |= 256;
+                merged |= ICQConfigFieldFlags.TYPE_KEYFIELD;
             }
             if (entity.MODE_COMBO)
             {
-                merged |= 1024;
+                merged |= ICQConfigFieldFlags.MODE_COMBO;
             }
             if (entity.MODE_FORMULA)
             {
-                merged |= 2048;
+                merged |= ICQConfigFieldFlags.MODE_FORMULA;
             }
             if (entity.FLAGS_OPTIONAL)
             {
-                merged |= 65536;
+                merged |= ICQConfigFieldFlags.FLAGS_OPTIONAL;
             }
             if (entity.FLAGS_MUSTBEINORDER)
             {
-                merged |= 16;
+                merged |= ICQConfigFieldFlags.FLAGS_MUSTBEINORDER;
             }
             // Only the low four bits of KEYUSERDEFINEDVALUE are written, to bits 0x100000 to
             // 0x800000. A value of 17 is stored as 1, so values outside 0 to 15 do not survive a
             // round trip through ParseFlags.
             if ((entity.KEYUSERDEFINEDVALUE & 1) != 0)
             {
-                merged |= 1048576;
+                merged |= ICQConfigFieldFlags.KEY_USERDEFINED1;
             }
             if ((entity.KEYUSERDEFINEDVALUE & 2) != 0)
             {
-                merged |= 2097152;
+                merged |= ICQConfigFieldFlags.KEY_USERDEFINED2;
             }
             if ((entity.KEYUSERDEFINEDVALUE & 4) != 0)
             {
-                merged |= 4194304;
+                merged |= ICQConfigFieldFlags.KEY_USERDEFINED4;
             }
             if ((entity.KEYUSERDEFINEDVALUE & 8) != 0)
             {
-                merged |= 8388608;
+                merged |= ICQConfigFieldFlags.KEY_USERDEFINED8;
             }
             return merged;
         }

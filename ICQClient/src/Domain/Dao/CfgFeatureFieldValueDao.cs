@@ -260,10 +260,10 @@ namespace ICQClient.Domain.Dao
         {
             // Only bits 1, 16, 32 and 256 are read; any other bits set in the stored flags are
             // dropped, so a read-then-update round trip writes them back as zero.
-            entity.FLAGS_DEFAULT = ((flags & 1) == 0) ? false : true;
-            entity.FLAGS_NOTVALIDFORSELECTION = ((flags & 16) == 0) ? false : true;
-            entity.FLAGS_DONOTALLOWSELECTION = ((flags & 32) == 0) ? false : true;
-            entity.DOMAIN_SINGLEVALUE = ((flags & 256) == 0) ? false : true;
+            entity.FLAGS_DEFAULT = (flags & ICQConfigValueFlags.DEFAULT) != 0;
+            entity.FLAGS_NOTVALIDFORSELECTION = (flags & ICQConfigValueFlags.NOTVALIDFORSELECTION) != 0;
+            entity.FLAGS_DONOTALLOWSELECTION = (flags & ICQConfigValueFlags.DONOTALLOWSELECTION) != 0;
+            entity.DOMAIN_SINGLEVALUE = (flags & ICQConfigValueFlags.DOMAIN_SINGLEVALUE) != 0;
         }
 
         /// <summary>
@@ -273,10 +273,10 @@ namespace ICQClient.Domain.Dao
         protected int MergeFlags(CfgFeatureFieldValue entity)
         {
             int valueflags = 0;
-            valueflags |= (entity.FLAGS_DEFAULT) ? 1 : 0;
-            valueflags |= (entity.FLAGS_NOTVALIDFORSELECTION) ? 16 : 0;
-            valueflags |= (entity.FLAGS_DONOTALLOWSELECTION) ? 32 : 0;
-            valueflags |= (entity.DOMAIN_SINGLEVALUE) ? 256 : 0;
+            valueflags |= (entity.FLAGS_DEFAULT) ? ICQConfigValueFlags.DEFAULT : 0;
+            valueflags |= (entity.FLAGS_NOTVALIDFORSELECTION) ? ICQConfigValueFlags.NOTVALIDFORSELECTION : 0;
+            valueflags |= (entity.FLAGS_DONOTALLOWSELECTION) ? ICQConfigValueFlags.DONOTALLOWSELECTION : 0;
+            valueflags |= (entity.DOMAIN_SINGLEVALUE) ? ICQConfigValueFlags.DOMAIN_SINGLEVALUE : 0;
             return valueflags;
         }
         #endregion

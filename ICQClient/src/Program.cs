@@ -49,7 +49,7 @@ namespace ICQClient
             // The native interface DLL must be in place before any wrapper call, and the assets
             // must be unpacked before the browser loads Home.html.
             ICQInterface_Prepare();
-            Exjs_Prepare();
+            Extjs_Prepare();
 
             started = false;
             portCurrent = portFirstTry;
@@ -157,7 +157,7 @@ namespace ICQClient
         /// archive, shows that extraction already happened. Errors are swallowed, so startup
         /// continues.
         /// </summary>
-        protected static void Exjs_Prepare()
+        protected static void Extjs_Prepare()
         {
             string tmpPath;
             string tmpPath_base;
@@ -255,14 +255,14 @@ namespace ICQClient
 
             ICQWrapper icqw = null;
 
-            ICQResult res1 = null;
-            ICQResult res2 = null;
+            ICQResult loadedConfig = null;
+            ICQResult config = null;
 
             try
             {
                 // Tears down the previous wrapper first, so a failure below leaves no wrapper at
                 // all rather than a stale one.
-                ICQ_UnitWrapper();
+                ICQ_UninitWrapper();
                 
                 licConfigPath = ConfigurationManager.AppSettings["ICQLicensePath"];
                 if (string.IsNullOrEmpty(licConfigPath))
@@ -309,14 +309,14 @@ namespace ICQClient
                     }
                 }
 
-                res1 = null;
-                if (icqw.LoadConfig(ref res1) != 0)
+                loadedConfig = null;
+                if (icqw.LoadConfig(ref loadedConfig) != 0)
                 {
                     throw new Exception("Impossibile leggere configurazione del PAT");
                 }
 
-                res2 = null;
-                if (icqw.GetConfig(ref res2) != 0)
+                config = null;
+                if (icqw.GetConfig(ref config) != 0)
                 {
                     throw new Exception("Impossibile ricavare configurazione del PAT");
                 }
@@ -346,7 +346,7 @@ namespace ICQClient
         /// <summary>
         /// m_icqWrapper is cleared even if Finalize throws.
         /// </summary>
-        internal static void ICQ_UnitWrapper()
+        internal static void ICQ_UninitWrapper()
         {
             try
             {

@@ -64,7 +64,7 @@ namespace ICQClient.Tests
             Program.PAT_SetActiveConfig(0);
             ProgramDefinitions.ICQLicenseType = 0;
             ProgramDefinitions.ICQLicenseCert = 0;
-            Program.ICQ_UnitWrapper();
+            Program.ICQ_UninitWrapper();
         }
 
         /// <summary>A new folder under the temporary folder holding the given (empty) files.</summary>

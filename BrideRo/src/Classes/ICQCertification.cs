@@ -275,10 +275,10 @@ namespace BrideRo.Classes
 		        // Only configured classes with a feature type below UNKNOWN (98) that are neither
 		        // MODE_DONOTIMPORT nor FLAGS_IGNOREFEATURE get a zero-error row up front, so
 		        // classes with no errors still appear in the class report. This loop must run
-		        // before the error loop, because ICQResult_CongifToClassInfo resets description
+		        // before the error loop, because ICQResult_ConfigToClassInfo resets description
 		        // and errorsCount to zero.
 		        if (f.featuretype < ICQConfigFeatureType.UNKNOWN && ((f.featureflags & (ICQConfigFeatureFlags.MODE_DONOTIMPORT | ICQConfigFeatureFlags.FLAGS_IGNOREFEATURE)) == 0)) {
-			        ICQResult_CongifToClassInfo(f, ref m_reportClasses);
+			        ICQResult_ConfigToClassInfo(f, ref m_reportClasses);
 		        }
 	        }
 
@@ -387,7 +387,7 @@ namespace BrideRo.Classes
                     fileName = "--NoName--";
 
                 // find / create file report
-                ICQReport_File fileRes = reports.Find(λ => λ.filePath == filePath && λ.fileName == fileName);
+                ICQReport_File fileRes = reports.Find(f => f.filePath == filePath && f.fileName == fileName);
                 if (fileRes == null)
                 {
                     fileRes = new ICQReport_File();
@@ -409,7 +409,7 @@ namespace BrideRo.Classes
                         fileRes.featureID = featureID;
 
                         // trying to locate corresponding class
-                        ICQResult020 classResult = classes.Find(λ => λ.featureid == featureID);
+                        ICQResult020 classResult = classes.Find(c => c.featureid == featureID);
                         if (classResult != null)
                         {
                             fileRes.featureName = classResult.featurename;
@@ -739,7 +739,7 @@ namespace BrideRo.Classes
                     return;
 
                 // look for report
-                ICQReport_ClassField fieldRes = reports.Find(λ => λ.featureID == featureID && λ.recordID == recordID && λ.fieldName == fieldName);
+                ICQReport_ClassField fieldRes = reports.Find(f => f.featureID == featureID && f.recordID == recordID && f.fieldName == fieldName);
                 if (fieldRes == null)
                 {
                     // add new
@@ -817,7 +817,7 @@ namespace BrideRo.Classes
         /// count. Calling this after errors have been recorded would wipe their text and count, but
         /// it would leave the per-type counters unchanged.
         /// </summary>
-        protected void ICQResult_CongifToClassInfo(ICQResult020 feature, 
+        protected void ICQResult_ConfigToClassInfo(ICQResult020 feature, 
                                                     ref List<ICQReport_Class> reports)
         {
             try
@@ -825,7 +825,7 @@ namespace BrideRo.Classes
                 int featureID = feature.featureid;
 
                 // look for report
-                ICQReport_Class classRes = reports.Find(λ => λ.featureID == featureID);    
+                ICQReport_Class classRes = reports.Find(f => f.featureID == featureID);    
                 if (classRes == null)
                 {
                     // add new

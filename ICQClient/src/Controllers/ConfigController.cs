@@ -116,7 +116,7 @@ namespace ICQClient.Controllers
                 wrap = null;
                 // Runs on both success and failure, so the wrapper obtained by ICQ_InitWrapper is
                 // always released before returning.
-                Program.ICQ_UnitWrapper();
+                Program.ICQ_UninitWrapper();
             }
 
             return model;

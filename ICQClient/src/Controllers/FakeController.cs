@@ -117,7 +117,7 @@ namespace ICQClient.Controllers
             finally
             {
                 wrapper = null;
-                Program.ICQ_UnitWrapper();
+                Program.ICQ_UninitWrapper();
             }
 
             return res;

@@ -59,7 +59,7 @@ namespace ICQClient.Controllers
                 {
                     // Only the first file record with a matching FEATUREID is used. If there is
                     // none, the column holds the literal "SI" rather than a path.
-                    RepFile repFile = repFiles.Find(λ => λ.FEATUREID == featureID);
+                    RepFile repFile = repFiles.Find(f => f.FEATUREID == featureID);
                     if (repFile != null)
                     {
                         badPath = repFile.FILEPATH;

@@ -10,7 +10,7 @@ using ICQClient.Classes;
 
 namespace ICQClient.Controllers.BaseController
 {
-    public class GridClauseDeinifition
+    public class GridClauseDefinition
     {
         public string type { get; set; }
 
@@ -44,46 +44,46 @@ namespace ICQClient.Controllers.BaseController
             }
         }
 
-        public GridClauseDeinifition()
+        public GridClauseDefinition()
         {
             // A clause without a comparison defaults to a substring match.
             this.comparison = "LIKE";
         }
     }
 
-    public class GridSortDeinifition
+    public class GridSortDefinition
     {
         public string property { get; set; }
         public string direction { get; set; }
     }
 
-    public class GridFiltersDeinifition
+    public class GridFiltersDefinition
     {
-        public List<GridClauseDeinifition> clauses;
-        public List<GridSortDeinifition> sorts;
+        public List<GridClauseDefinition> clauses;
+        public List<GridSortDefinition> sorts;
 
-        public GridFiltersDeinifition()
+        public GridFiltersDefinition()
         {
-            clauses = new List<GridClauseDeinifition>();
-            sorts = new List<GridSortDeinifition>();
+            clauses = new List<GridClauseDefinition>();
+            sorts = new List<GridSortDefinition>();
         }
     }
 
     public class GridFilterHandler
     {
-        protected List<GridClauseDeinifition> m_clauseDefinitions;
-        protected List<GridSortDeinifition> m_sortDefinitions;
+        protected List<GridClauseDefinition> m_clauseDefinitions;
+        protected List<GridSortDefinition> m_sortDefinitions;
 
         public GridFilterHandler()
         {
-            m_clauseDefinitions = new List<GridClauseDeinifition>();
-            m_sortDefinitions = new List<GridSortDeinifition>();
+            m_clauseDefinitions = new List<GridClauseDefinition>();
+            m_sortDefinitions = new List<GridSortDefinition>();
         }
 
         public void SetFilter(string filter)
         {
-            m_clauseDefinitions = new List<GridClauseDeinifition>();
-            GridFiltersDeinifition def = new GridFiltersDeinifition();
+            m_clauseDefinitions = new List<GridClauseDefinition>();
+            GridFiltersDefinition def = new GridFiltersDefinition();
 
             try
             {
@@ -93,7 +93,7 @@ namespace ICQClient.Controllers.BaseController
                     // A bare JSON array is wrapped as the clauses member. Input in any other
                     // shape, or JSON that does not parse, leaves no filter clauses.
                     filter = "{ 'clauses': " + filter + " }";
-                    def = JSONHelper.Deserialize<GridFiltersDeinifition>(filter);
+                    def = JSONHelper.Deserialize<GridFiltersDefinition>(filter);
 
                     foreach (var c in def.clauses)
                     {
@@ -108,8 +108,8 @@ namespace ICQClient.Controllers.BaseController
 
         public void SetSorter(string sorter)
         {
-            m_sortDefinitions = new List<GridSortDeinifition>();
-            GridFiltersDeinifition def = new GridFiltersDeinifition();
+            m_sortDefinitions = new List<GridSortDefinition>();
+            GridFiltersDefinition def = new GridFiltersDefinition();
 
             try
             {
@@ -122,7 +122,7 @@ namespace ICQClient.Controllers.BaseController
                         sorter = "{ 'sorts': " + sorter + " }";
                     }
 
-                    def = JSONHelper.Deserialize<GridFiltersDeinifition>(sorter);
+                    def = JSONHelper.Deserialize<GridFiltersDefinition>(sorter);
 
                     foreach (var c in def.sorts)
                     {
@@ -166,7 +166,7 @@ namespace ICQClient.Controllers.BaseController
 
             if (filter)
             {
-                foreach (GridClauseDeinifition c in m_clauseDefinitions)
+                foreach (GridClauseDefinition c in m_clauseDefinitions)
                 {
                     if (!IsSafeIdentifier(c.field))
                     {
@@ -244,7 +244,7 @@ namespace ICQClient.Controllers.BaseController
 
             if (sorter)
             {
-                foreach (GridSortDeinifition s in m_sortDefinitions)
+                foreach (GridSortDefinition s in m_sortDefinitions)
                 {
                     if (!IsSafeIdentifier(s.property))
                     {

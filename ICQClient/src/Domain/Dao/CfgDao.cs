@@ -212,7 +212,7 @@ namespace ICQClient.Domain.Dao
                 catch (Exception)
                 {
                     wrapper = null;
-                    Program.ICQ_UnitWrapper();
+                    Program.ICQ_UninitWrapper();
                 }            
             }
 

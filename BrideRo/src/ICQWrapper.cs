@@ -345,7 +345,7 @@ namespace BrideRo
             // On any non-zero code, the native status is read and its lasterror text is thrown, so
             // the caller gets a message instead of a code; with no native instance there is no
             // status, and the message says so.
-            if ((retVal = SetConfig(ref icqConfig)) != (int)0)
+            if ((retVal = SetConfig(ref icqConfig)) != 0)
             {
                 ICQStatus icqStatus = null;
                 this.GetMTStatus(ref icqStatus);
@@ -421,7 +421,7 @@ namespace BrideRo
         public int DeleteConfigEx(long objectType, long objectID)
         {
             int retVal;
-            if ((retVal = this.DeleteConfig(objectType, objectID)) != (int)0)
+            if ((retVal = this.DeleteConfig(objectType, objectID)) != 0)
             {
                 ICQStatus icqStatus = null;
                 this.GetMTStatus(ref icqStatus);
@@ -549,7 +549,7 @@ namespace BrideRo
                     // Process is started and 0 is returned right away. Progress is read through
                     // GetMTStatus and the outcome through GetMTResult.
                     this.m_icqThread.Process();
-                    retVal = (int)0;
+                    retVal = 0;
                 }
             } else
             {
@@ -639,7 +639,7 @@ namespace BrideRo
                     // The result is taken from the managed thread and is not checked for
                     // completion here, so it should be read once GetMTStatus reports completed.
                     icqResult = this.m_icqThread.GetResult();
-                    retVal = (int)0;
+                    retVal = 0;
                 } else
                 {
                     icqResult = null;

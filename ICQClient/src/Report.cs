@@ -32,62 +32,62 @@ namespace ICQClient
                         // Must run before any Report_Get call, since those lists come from what
                         // this parse produced.
                         parser.ParseErrors(icqConfig, icqResult);
-                        List<ICQReport_Generic> list = parser.Report_GetGeneric();
+                        List<ICQReport_Generic> reportGeneric = parser.Report_GetGeneric();
                         // Tables are written in the order generic, files, classes, fields; if a
                         // later step fails, the earlier tables already hold the new rows and the
                         // later ones keep the old rows.
-                        UpdateReport(connection, list);
-                        List<ICQReport_File> list2 = parser.Report_GetFiles();
-                        UpdateReport(connection, list2);
-                        List<ICQReport_Class> list3 = parser.Report_GetClasses();
-                        UpdateReport(connection, list3);
-                        List<ICQReport_ClassField> list4 = parser.Report_GetClassFields();
+                        UpdateReport(connection, reportGeneric);
+                        List<ICQReport_File> reportFiles = parser.Report_GetFiles();
+                        UpdateReport(connection, reportFiles);
+                        List<ICQReport_Class> reportClasses = parser.Report_GetClasses();
+                        UpdateReport(connection, reportClasses);
+                        List<ICQReport_ClassField> reportClassFields = parser.Report_GetClassFields();
                         // Orders field rows by feature name, then record id, then field name, then
                         // description, so they are stored grouped by feature and record.
-                        list4.Sort(delegate (ICQReport_ClassField objA, ICQReport_ClassField objB)
+                        reportClassFields.Sort(delegate (ICQReport_ClassField objA, ICQReport_ClassField objB)
                         {
                             // Null or empty names are compared as "-" so that missing values still
                             // sort consistently and never reach CompareTo as null.
-                            string text = (!string.IsNullOrEmpty(objA.featureName)) ? objA.featureName : "-";
-                            string value = (!string.IsNullOrEmpty(objB.featureName)) ? objB.featureName : "-";
-                            long num = 0L;
-                            long num2 = 0L;
-                            int num3 = 0;
+                            string nameA = (!string.IsNullOrEmpty(objA.featureName)) ? objA.featureName : "-";
+                            string nameB = (!string.IsNullOrEmpty(objB.featureName)) ? objB.featureName : "-";
+                            long recordA = 0L;
+                            long recordB = 0L;
+                            int ret = 0;
                             // Culture-sensitive string comparison, so the order can depend on the
                             // current culture.
-                            num3 = text.CompareTo(value);
-                            if (num3 == 0)
+                            ret = nameA.CompareTo(nameB);
+                            if (ret == 0)
                             {
                                 // Record ids are compared numerically rather than as text: 9 sorts
                                 // before 10.
-                                num = objA.recordID;
-                                num2 = objB.recordID;
-                                if (num > num2)
+                                recordA = objA.recordID;
+                                recordB = objB.recordID;
+                                if (recordA > recordB)
                                 {
-                                    num3 = 1;
+                                    ret = 1;
                                 }
-                                if (num < num2)
+                                if (recordA < recordB)
                                 {
-                                    num3 = -1;
+                                    ret = -1;
                                 }
                                 // Field name is only consulted when both the feature name and the
                                 // record id are equal.
-                                if (num3 == 0)
+                                if (ret == 0)
                                 {
-                                    text = ((!string.IsNullOrEmpty(objA.fieldName)) ? objA.fieldName : "-");
-                                    value = ((!string.IsNullOrEmpty(objB.fieldName)) ? objB.fieldName : "-");
-                                    num3 = text.CompareTo(value);
-                                    if (num3 == 0)
+                                    nameA = ((!string.IsNullOrEmpty(objA.fieldName)) ? objA.fieldName : "-");
+                                    nameB = ((!string.IsNullOrEmpty(objB.fieldName)) ? objB.fieldName : "-");
+                                    ret = nameA.CompareTo(nameB);
+                                    if (ret == 0)
                                     {
-                                        text = ((!string.IsNullOrEmpty(objA.description)) ? objA.description : "-");
-                                        value = ((!string.IsNullOrEmpty(objB.description)) ? objB.description : "-");
-                                        num3 = text.CompareTo(value);
+                                        nameA = ((!string.IsNullOrEmpty(objA.description)) ? objA.description : "-");
+                                        nameB = ((!string.IsNullOrEmpty(objB.description)) ? objB.description : "-");
+                                        ret = nameA.CompareTo(nameB);
                                     }
                                 }
                             }
-                            return num3;
+                            return ret;
                         });
-                        UpdateReport(connection, list4);
+                        UpdateReport(connection, reportClassFields);
                     }
                     catch (Exception ex)
                     {
@@ -112,20 +112,20 @@ namespace ICQClient
             // The DAO works on the caller's connection; its inserts open it, and it never closes it.
             RepGenericDao repGenericDao = new RepGenericDao(connection);
             repGenericDao.DeleteAll();
-            foreach (ICQReport_Generic issEND in icqReports)
+            foreach (ICQReport_Generic icqReport in icqReports)
             {
                 RepGeneric entity = new RepGeneric
                 {
-                    ERRORID = issEND.errorID,
-                    FACILITY = issEND.facility,
-                    SEVERITY = issEND.severity,
-                    FILETYPE = issEND.fileType,
-                    ERRORTYPE = issEND.errorType,
-                    SOURCEID = issEND.sourceID,
-                    OBJECTTYPE = issEND.objectType,
-                    OBJECTID = issEND.objectID,
-                    OBJECTNUM = issEND.objectNum,
-                    DESCRIPTION = issEND.description
+                    ERRORID = icqReport.errorID,
+                    FACILITY = icqReport.facility,
+                    SEVERITY = icqReport.severity,
+                    FILETYPE = icqReport.fileType,
+                    ERRORTYPE = icqReport.errorType,
+                    SOURCEID = icqReport.sourceID,
+                    OBJECTTYPE = icqReport.objectType,
+                    OBJECTID = icqReport.objectID,
+                    OBJECTNUM = icqReport.objectNum,
+                    DESCRIPTION = icqReport.description
                 };
                 repGenericDao.Insert(entity);
             }
@@ -139,29 +139,29 @@ namespace ICQClient
         {
             RepFileDao repFileDao = new RepFileDao(connection);
             repFileDao.DeleteAll();
-            foreach (ICQReport_File issEND in icqReports)
+            foreach (ICQReport_File icqReport in icqReports)
             {
                 RepFile entity = new RepFile
                 {
-                    FILEPATH = issEND.filePath,
-                    FILENAME = issEND.fileName,
-                    FEATUREID = issEND.featureID,
-                    FEATURENAME = issEND.featureName,
-                    DESCRIPTION = issEND.description,
-                    COMPETENZA = issEND.competenza,
-                    ERRORSCOUNT = issEND.errorsCount,
-                    ERROR_GENERIC = issEND.error_GENERIC,
-                    ERROR_CTRL_NOME = issEND.error_CTRL_NOME,
-                    ERROR_CTRL_PATH = issEND.error_CTRL_PATH,
-                    ERROR_ERR_COD_GRP = issEND.error_ERR_COD_GRP,
-                    ERROR_ERR_COD_MAT = issEND.error_ERR_COD_MAT,
-                    ERROR_ERR_COD_TEMA = issEND.error_ERR_COD_TEMA,
-                    ERROR_ERR_COD_CLASSE = issEND.error_ERR_COD_CLASSE,
-                    ERROR_ERR_COD_PRIMIT = issEND.error_ERR_COD_PRIMIT,
-                    ERROR_ERR_TIPOLOGIA = issEND.error_ERR_TIPOLOGIA,
-                    ERROR_NO_COOR = issEND.error_NO_COOR,
-                    ERROR_NO_DATO = issEND.error_NO_DATO,
-                    ERROR_NO_METADATO = issEND.error_NO_METADATO
+                    FILEPATH = icqReport.filePath,
+                    FILENAME = icqReport.fileName,
+                    FEATUREID = icqReport.featureID,
+                    FEATURENAME = icqReport.featureName,
+                    DESCRIPTION = icqReport.description,
+                    COMPETENZA = icqReport.competenza,
+                    ERRORSCOUNT = icqReport.errorsCount,
+                    ERROR_GENERIC = icqReport.error_GENERIC,
+                    ERROR_CTRL_NOME = icqReport.error_CTRL_NOME,
+                    ERROR_CTRL_PATH = icqReport.error_CTRL_PATH,
+                    ERROR_ERR_COD_GRP = icqReport.error_ERR_COD_GRP,
+                    ERROR_ERR_COD_MAT = icqReport.error_ERR_COD_MAT,
+                    ERROR_ERR_COD_TEMA = icqReport.error_ERR_COD_TEMA,
+                    ERROR_ERR_COD_CLASSE = icqReport.error_ERR_COD_CLASSE,
+                    ERROR_ERR_COD_PRIMIT = icqReport.error_ERR_COD_PRIMIT,
+                    ERROR_ERR_TIPOLOGIA = icqReport.error_ERR_TIPOLOGIA,
+                    ERROR_NO_COOR = icqReport.error_NO_COOR,
+                    ERROR_NO_DATO = icqReport.error_NO_DATO,
+                    ERROR_NO_METADATO = icqReport.error_NO_METADATO
                 };
                 repFileDao.Insert(entity);
             }
@@ -175,43 +175,43 @@ namespace ICQClient
         {
             RepClassDao repClassDao = new RepClassDao(connection);
             repClassDao.DeleteAll();
-            foreach (ICQReport_Class issEND in icqReports)
+            foreach (ICQReport_Class icqReport in icqReports)
             {
                 RepClass entity = new RepClass
                 {
-                    FEATUREID = issEND.featureID,
-                    FEATURENAME = issEND.featureName,
-                    DESCRIPTION = issEND.description,
-                    COMPETENZA = issEND.competenza,
-                    ERRORSCOUNT = issEND.errorsCount,
-                    ERROR_GENERIC = issEND.error_GENERIC,
-                    ERROR_CTRL_NOME = issEND.error_CTRL_NOME,
-                    ERROR_CTRL_PATH = issEND.error_CTRL_PATH,
-                    ERROR_ERR_COD_GRP = issEND.error_ERR_COD_GRP,
-                    ERROR_ERR_COD_MAT = issEND.error_ERR_COD_MAT,
-                    ERROR_ERR_COD_TEMA = issEND.error_ERR_COD_TEMA,
-                    ERROR_ERR_COD_CLASSE = issEND.error_ERR_COD_CLASSE,
-                    ERROR_ERR_COD_PRIMIT = issEND.error_ERR_COD_PRIMIT,
-                    ERROR_ERR_TIPOLOGIA = issEND.error_ERR_TIPOLOGIA,
-                    ERROR_NO_COOR = issEND.error_NO_COOR,
-                    ERROR_NO_DATO = issEND.error_NO_DATO,
-                    ERROR_NO_METADATO = issEND.error_NO_METADATO,
-                    ERROR_ERR_VALPRED = issEND.error_ERR_VALPRED,
-                    ERROR_ERR_DOM = issEND.error_ERR_DOM,
-                    ERROR_NO_FIELD = issEND.error_NO_FIELD,
-                    ERROR_RR_POSIZIONE = issEND.error_RR_POSIZIONE,
-                    ERROR_NULL_VALDOM = issEND.error_NULL_VALDOM,
-                    ERROR_XML_ERR_00 = issEND.error_XML_ERR_00,
-                    ERROR_XML_ERR_01 = issEND.error_XML_ERR_01,
-                    ERROR_XML_ERR_02 = issEND.error_XML_ERR_02,
-                    ERROR_XML_ERR_03 = issEND.error_XML_ERR_03,
-                    ERROR_XML_ERR_04 = issEND.error_XML_ERR_04,
-                    ERROR_XML_ERR_05 = issEND.error_XML_ERR_05,
-                    ERROR_XML_ERR_06 = issEND.error_XML_ERR_06,
-                    ERROR_XML_ERR_07 = issEND.error_XML_ERR_07,
-                    ERROR_XML_ERR_08 = issEND.error_XML_ERR_08,
-                    ERROR_XML_ERR_09 = issEND.error_XML_ERR_09,
-                    ERROR_CONFIGURATION = issEND.error_CONFIGURATION
+                    FEATUREID = icqReport.featureID,
+                    FEATURENAME = icqReport.featureName,
+                    DESCRIPTION = icqReport.description,
+                    COMPETENZA = icqReport.competenza,
+                    ERRORSCOUNT = icqReport.errorsCount,
+                    ERROR_GENERIC = icqReport.error_GENERIC,
+                    ERROR_CTRL_NOME = icqReport.error_CTRL_NOME,
+                    ERROR_CTRL_PATH = icqReport.error_CTRL_PATH,
+                    ERROR_ERR_COD_GRP = icqReport.error_ERR_COD_GRP,
+                    ERROR_ERR_COD_MAT = icqReport.error_ERR_COD_MAT,
+                    ERROR_ERR_COD_TEMA = icqReport.error_ERR_COD_TEMA,
+                    ERROR_ERR_COD_CLASSE = icqReport.error_ERR_COD_CLASSE,
+                    ERROR_ERR_COD_PRIMIT = icqReport.error_ERR_COD_PRIMIT,
+                    ERROR_ERR_TIPOLOGIA = icqReport.error_ERR_TIPOLOGIA,
+                    ERROR_NO_COOR = icqReport.error_NO_COOR,
+                    ERROR_NO_DATO = icqReport.error_NO_DATO,
+                    ERROR_NO_METADATO = icqReport.error_NO_METADATO,
+                    ERROR_ERR_VALPRED = icqReport.error_ERR_VALPRED,
+                    ERROR_ERR_DOM = icqReport.error_ERR_DOM,
+                    ERROR_NO_FIELD = icqReport.error_NO_FIELD,
+                    ERROR_RR_POSIZIONE = icqReport.error_RR_POSIZIONE,
+                    ERROR_NULL_VALDOM = icqReport.error_NULL_VALDOM,
+                    ERROR_XML_ERR_00 = icqReport.error_XML_ERR_00,
+                    ERROR_XML_ERR_01 = icqReport.error_XML_ERR_01,
+                    ERROR_XML_ERR_02 = icqReport.error_XML_ERR_02,
+                    ERROR_XML_ERR_03 = icqReport.error_XML_ERR_03,
+                    ERROR_XML_ERR_04 = icqReport.error_XML_ERR_04,
+                    ERROR_XML_ERR_05 = icqReport.error_XML_ERR_05,
+                    ERROR_XML_ERR_06 = icqReport.error_XML_ERR_06,
+                    ERROR_XML_ERR_07 = icqReport.error_XML_ERR_07,
+                    ERROR_XML_ERR_08 = icqReport.error_XML_ERR_08,
+                    ERROR_XML_ERR_09 = icqReport.error_XML_ERR_09,
+                    ERROR_CONFIGURATION = icqReport.error_CONFIGURATION
                 };
                 repClassDao.Insert(entity);
             }
@@ -225,23 +225,23 @@ namespace ICQClient
         {
             RepClassFieldDao repClassFieldDao = new RepClassFieldDao(connection);
             repClassFieldDao.DeleteAll();
-            foreach (ICQReport_ClassField issEND in icqReports)
+            foreach (ICQReport_ClassField icqReport in icqReports)
             {
                 RepClassField entity = new RepClassField
                 {
-                    FEATUREID = issEND.featureID,
-                    FEATURENAME = issEND.featureName,
-                    RECORDID = issEND.recordID,
-                    FIELDNAME = issEND.fieldName,
-                    DESCRIPTION = issEND.description,
-                    COMPETENZA = issEND.competenza,
-                    ERRORSCOUNT = issEND.errorsCount,
-                    ERROR_GENERIC = issEND.error_GENERIC,
-                    ERROR_ERR_VALPRED = issEND.error_ERR_VALPRED,
-                    ERROR_ERR_DOM = issEND.error_ERR_DOM,
-                    ERROR_NO_FIELD = issEND.error_NO_FIELD,
-                    ERROR_RR_POSIZIONE = issEND.error_RR_POSIZIONE,
-                    ERROR_NULL_VALDOM = issEND.error_NULL_VALDOM
+                    FEATUREID = icqReport.featureID,
+                    FEATURENAME = icqReport.featureName,
+                    RECORDID = icqReport.recordID,
+                    FIELDNAME = icqReport.fieldName,
+                    DESCRIPTION = icqReport.description,
+                    COMPETENZA = icqReport.competenza,
+                    ERRORSCOUNT = icqReport.errorsCount,
+                    ERROR_GENERIC = icqReport.error_GENERIC,
+                    ERROR_ERR_VALPRED = icqReport.error_ERR_VALPRED,
+                    ERROR_ERR_DOM = icqReport.error_ERR_DOM,
+                    ERROR_NO_FIELD = icqReport.error_NO_FIELD,
+                    ERROR_RR_POSIZIONE = icqReport.error_RR_POSIZIONE,
+                    ERROR_NULL_VALDOM = icqReport.error_NULL_VALDOM
                 };
                 repClassFieldDao.Insert(entity);
             }

@@ -25,20 +25,20 @@ namespace ICQClient.Controllers
                         //
                         using (var conn = DbCheckAndCreate.GetMainSqlConnection())
                         {
-                            ComunePATDao dao1 = new ComunePATDao(conn);
-                            ComuneDao dao2 = new ComuneDao(conn);
+                            ComunePATDao comunePATDao = new ComunePATDao(conn);
+                            ComuneDao comuneDao = new ComuneDao(conn);
                             //
                             var idPAT = data.idPAT;
                             long idPAT_local = idPAT != null ? idPAT : 0;
                             var idComune = data.idComune;
                             long idComune_local = idComune;
                             //
-                            var comune = dao2.GetByID(idComune_local);
+                            var comune = comuneDao.GetByID(idComune_local);
                             if (comune != null)
                             {
                                 // scollego il comune da ogni PAT
                                 comune.IDPAT = 0;
-                                if (dao2.Update(comune) == 0)
+                                if (comuneDao.Update(comune) == 0)
                                 {
                                     // Dati salvati restituisce 1 !!!
                                     message = "Errore salvando le modifiche !";
@@ -46,7 +46,7 @@ namespace ICQClient.Controllers
                                 }
                                 // Controllo se già associato al PAT corrente
                                 string where = "IDPAT = " + idPAT_local.ToString() + " AND IDCOMUNE = " + idComune_local.ToString();
-                                var list = dao1.GetByWhere(where);
+                                var list = comunePATDao.GetByWhere(where);
                                 if (list.Count > 0)
                                 {
                                     // già associato
@@ -61,7 +61,7 @@ namespace ICQClient.Controllers
                                         IDCOMUNE = idComune_local,
                                         IDPAT = idPAT_local
                                     };
-                                    if (dao1.Insert(obj) == 0)
+                                    if (comunePATDao.Insert(obj) == 0)
                                     {
                                         // Dati salvati restituisce 1 !!!
                                         message = "Errore salvando le modifiche !";
@@ -90,20 +90,20 @@ namespace ICQClient.Controllers
                         //
                         using (var conn = DbCheckAndCreate.GetMainSqlConnection())
                         {
-                            ComunePATDao dao1 = new ComunePATDao(conn);
-                            ComuneDao dao2 = new ComuneDao(conn);
+                            ComunePATDao comunePATDao = new ComunePATDao(conn);
+                            ComuneDao comuneDao = new ComuneDao(conn);
                             //
                             var idPAT = data.idPAT;
                             long idPAT_local = idPAT != null ? idPAT : 0;
                             var idComune = data.idComune;
                             long idComune_local = idComune;
                             //
-                            var comune = dao2.GetByID(idComune_local);
+                            var comune = comuneDao.GetByID(idComune_local);
                             if (comune != null)
                             {
                                 // scollego il comune da ogni PAT
                                 comune.IDPAT = 0;
-                                if (dao2.Update(comune) == 0)
+                                if (comuneDao.Update(comune) == 0)
                                 {
                                     // Dati salvati restituisce 1 !!!
                                     message = "Errore salvando le modifiche !";
@@ -111,7 +111,7 @@ namespace ICQClient.Controllers
                                 }
                                 // Controllo se già associato al PAT corrente
                                 string where = "IDPAT = " + idPAT_local.ToString() + " AND IDCOMUNE = " + idComune_local.ToString();
-                                var list = dao1.GetByWhere(where);
+                                var list = comunePATDao.GetByWhere(where);
                                 if (list.Count == 0)
                                 {
                                     // non associato
@@ -123,7 +123,7 @@ namespace ICQClient.Controllers
                                     foreach (var obj in list)
                                     {
                                         // scollego il comune da questo PAT
-                                        dao1.Delete(obj);
+                                        comunePATDao.Delete(obj);
                                     }
                                 }
                             }
@@ -148,8 +148,8 @@ namespace ICQClient.Controllers
                         //
                         using (var conn = DbCheckAndCreate.GetMainSqlConnection())
                         {
-                            ComunePATDao dao1 = new ComunePATDao(conn);
-                            ComuneDao dao2 = new ComuneDao(conn);
+                            ComunePATDao comunePATDao = new ComunePATDao(conn);
+                            ComuneDao comuneDao = new ComuneDao(conn);
                             //
                             var idPAT = data.idPAT;
                             long idPAT_local = idPAT != null ? idPAT : 0;
@@ -157,25 +157,25 @@ namespace ICQClient.Controllers
                             if (idPAT_local > 0)
                             {
                                 string where = "IDPAT = " + idPAT_local.ToString();
-                                var list1 = dao2.GetByWhere(where);
-                                var list2 = dao1.GetByWhere(where);
-                                var orA = 0L;
+                                var comuni = comuneDao.GetByWhere(where);
+                                var comuniPAT = comunePATDao.GetByWhere(where);
+                                var failedUpdates = 0L;
                                 // scollego i comuni di questo pat
-                                foreach (var obj in list1)
+                                foreach (var obj in comuni)
                                 {
                                     obj.IDPAT = 0;
-                                    if (dao2.Update(obj) == 0)
+                                    if (comuneDao.Update(obj) == 0)
                                     {
-                                        orA += 1;
+                                        failedUpdates += 1;
                                     }
                                 }
                                 // scollego i comuni da questo PAT
-                                foreach (var obj in list2)
+                                foreach (var obj in comuniPAT)
                                 {
-                                    dao1.Delete(obj);
+                                    comunePATDao.Delete(obj);
                                 }
                                 //
-                                if (orA != 0)
+                                if (failedUpdates != 0)
                                 {
                                     message = "Errore apportando le modifiche !";
                                     success = false;
@@ -262,7 +262,7 @@ namespace ICQClient.Controllers
 
                 case "GENERATELICENSE":
                     {
-                        ICQWrapper wrapper2 = null;
+                        ICQWrapper wrapper = null;
                         //
                         message = "";
                         success = true;
@@ -289,11 +289,11 @@ namespace ICQClient.Controllers
                                 exp = tmp;
                             }
                             //
-                            wrapper2 = Program.ICQ_InitWrapper();
+                            wrapper = Program.ICQ_InitWrapper();
                             Program.PAT_SetExpiration(exp);
                             Program.PAT_EnableNode(licenseNode_local);
                             Program.PAT_EnableConfig(idPAT_local, "");
-                            if (wrapper2.SaveLicense(licensePath_local) != 0)
+                            if (wrapper.SaveLicense(licensePath_local) != 0)
                             {
                                 throw new Exception("Impossibile salvare il file di licenza !");
                             }

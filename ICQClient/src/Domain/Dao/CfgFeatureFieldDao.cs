@@ -27,31 +27,29 @@ namespace ICQClient.Domain.Dao
         /// </summary>
         private static int GetByQueryData_Sort(CfgFeatureField objA, CfgFeatureField objB)
         {
-            int by;
-            string str;
-            string str1;
-            int fEATUREID = objA.FEATUREID - objB.FEATUREID;
-            by = fEATUREID;
-            if (fEATUREID == 0)
+            int ret;
+            string nameA;
+            string nameB;
+            ret = objA.FEATUREID - objB.FEATUREID;
+            if (ret == 0)
             {
-                int oRDER = objA.ORDER - objB.ORDER;
-                by = oRDER;
-                if (oRDER == 0)
+                ret = objA.ORDER - objB.ORDER;
+                if (ret == 0)
                 {
-                    str = objA.FIELDNAME;
-                    if (string.IsNullOrEmpty(str))
+                    nameA = objA.FIELDNAME;
+                    if (string.IsNullOrEmpty(nameA))
                     {
-                        str = "-";
+                        nameA = "-";
                     }
-                    str1 = objB.FIELDNAME;
-                    if (string.IsNullOrEmpty(str1))
+                    nameB = objB.FIELDNAME;
+                    if (string.IsNullOrEmpty(nameB))
                     {
-                        str1 = "-";
+                        nameB = "-";
                     }
-                    by = str.CompareTo(str1);
+                    ret = nameA.CompareTo(nameB);
                 }
             }
-            return by;
+            return ret;
         }
 
         protected override List<CfgFeatureField> GetByQueryData(ICQResult icqConfig, QueryData queryData)
@@ -63,7 +61,7 @@ namespace ICQClient.Domain.Dao
             }
             // List.Sort is not stable, so records equal on all three keys may come out in any
             // order.
-            cfgFeatureFields.Sort(new Comparison<CfgFeatureField>(CfgFeatureFieldDao.GetByQueryData_Sort));
+            cfgFeatureFields.Sort(GetByQueryData_Sort);
             return cfgFeatureFields;
         }
 
@@ -77,13 +75,13 @@ namespace ICQClient.Domain.Dao
             {
                 try
                 {
-                    ICQResult iCQResult = new ICQResult();
-                    ICQResult030 objectId = this.ToConfig(entity);
+                    ICQResult icqResult = new ICQResult();
+                    ICQResult030 config = this.ToConfig(entity);
                     // Zeroing objectid marks the record as new for SetConfigEx. Update leaves the
                     // ID in place so the existing record is targeted.
-                    objectId.objectid = (long)0;
-                    iCQResult.configs_030.Add(objectId);
-                    this.m_icqWrapper.SetConfigEx(ref iCQResult);
+                    config.objectid = 0;
+                    icqResult.configs_030.Add(config);
+                    this.m_icqWrapper.SetConfigEx(ref icqResult);
                     // Returns 1 once SetConfigEx returns without throwing. The count is not read
                     // from the interface result.
                     row = 1;
@@ -104,10 +102,10 @@ namespace ICQClient.Domain.Dao
             {
                 try
                 {
-                    ICQResult iCQResult = new ICQResult();
+                    ICQResult icqResult = new ICQResult();
                     ICQResult030 config = this.ToConfig(entity);
-                    iCQResult.configs_030.Add(config);
-                    this.m_icqWrapper.SetConfigEx(ref iCQResult);
+                    icqResult.configs_030.Add(config);
+                    this.m_icqWrapper.SetConfigEx(ref icqResult);
                     row = 1;
                 }
                 catch (Exception)
@@ -223,21 +221,21 @@ namespace ICQClient.Domain.Dao
 
         protected ICQResult030 ToConfig(CfgFeatureField entity)
         {
-            ICQResult030 iCQResult030 = new ICQResult030();
-            int num = this.MergeFlags(entity);
-            iCQResult030.objectid = entity.ID;
-            iCQResult030.featureid = entity.FEATUREID;
-            iCQResult030.order = entity.ORDER;
-            iCQResult030.locked = entity.LOCKED;
-            iCQResult030.fieldid = entity.FIELDID;
-            iCQResult030.fieldname = entity.FIELDNAME;
-            iCQResult030.fielddescr = entity.FIELDDESCR;
-            iCQResult030.fieldvalue = entity.FIELDVALUE;
-            iCQResult030.fieldnote = entity.FIELDNOTE;
-            iCQResult030.fieldtype = entity.FIELDTYPE;
-            iCQResult030.fieldsize = entity.FIELDSIZE;
-            iCQResult030.fieldflags = num;
-            return iCQResult030;
+            ICQResult030 config = new ICQResult030();
+            int fieldflags = this.MergeFlags(entity);
+            config.objectid = entity.ID;
+            config.featureid = entity.FEATUREID;
+            config.order = entity.ORDER;
+            config.locked = entity.LOCKED;
+            config.fieldid = entity.FIELDID;
+            config.fieldname = entity.FIELDNAME;
+            config.fielddescr = entity.FIELDDESCR;
+            config.fieldvalue = entity.FIELDVALUE;
+            config.fieldnote = entity.FIELDNOTE;
+            config.fieldtype = entity.FIELDTYPE;
+            config.fieldsize = entity.FIELDSIZE;
+            config.fieldflags = fieldflags;
+            return config;
         }
 
         /// <summary>

@@ -46,61 +46,61 @@ namespace ICQClient.Domain.Dao
         {
             // Builds the entity from one row; every column name read below must exist in the
             // result set.
-            RepClass pot = new RepClass();
+            RepClass repClass = new RepClass();
             // The counter columns are cast straight to long, so they must hold non-null integers.
             // SQLite returns integers as Int64, which makes the direct cast valid, but a NULL here
             // fails the conversion instead of becoming 0.
-            pot.ID = (long)values.ID;
-            pot.FEATUREID = (long)values.FEATUREID;
+            repClass.ID = (long)values.ID;
+            repClass.FEATUREID = (long)values.FEATUREID;
             // String columns are cast without a default, so a NULL FEATURENAME, DESCRIPTION or
             // COMPETENZA loads as a null string.
-            pot.FEATURENAME = (string)values.FEATURENAME;
-            pot.DESCRIPTION = (string)values.DESCRIPTION;
-            pot.ERRORSCOUNT = (long)values.ERRORSCOUNT;
-            pot.ERROR_GENERIC = (long)values.ERROR_GENERIC;
-            pot.ERROR_CTRL_NOME = (long)values.ERROR_CTRL_NOME;
-            pot.ERROR_CTRL_PATH = (long)values.ERROR_CTRL_PATH;
-            pot.ERROR_ERR_COD_GRP = (long)values.ERROR_ERR_COD_GRP;
-            pot.ERROR_ERR_COD_MAT = (long)values.ERROR_ERR_COD_MAT;
-            pot.ERROR_ERR_COD_TEMA = (long)values.ERROR_ERR_COD_TEMA;
-            pot.ERROR_ERR_COD_CLASSE = (long)values.ERROR_ERR_COD_CLASSE;
-            pot.ERROR_ERR_COD_PRIMIT = (long)values.ERROR_ERR_COD_PRIMIT;
-            pot.ERROR_ERR_TIPOLOGIA = (long)values.ERROR_ERR_TIPOLOGIA;
-            pot.ERROR_NO_COOR = (long)values.ERROR_NO_COOR;
-            pot.ERROR_NO_DATO = (long)values.ERROR_NO_DATO;
-            pot.ERROR_NO_METADATO = (long)values.ERROR_NO_METADATO;
-            pot.ERROR_ERR_VALPRED = (long)values.ERROR_ERR_VALPRED;
-            pot.ERROR_ERR_DOM = (long)values.ERROR_ERR_DOM;
-            pot.ERROR_NO_FIELD = (long)values.ERROR_NO_FIELD;
-            pot.ERROR_RR_POSIZIONE = (long)values.ERROR_RR_POSIZIONE;
-            pot.ERROR_NULL_VALDOM = (long)values.ERROR_NULL_VALDOM;
-            pot.ERROR_XML_ERR_00 = (long)values.ERROR_XML_ERR_00;
-            pot.ERROR_XML_ERR_01 = (long)values.ERROR_XML_ERR_01;
-            pot.ERROR_XML_ERR_02 = (long)values.ERROR_XML_ERR_02;
-            pot.ERROR_XML_ERR_03 = (long)values.ERROR_XML_ERR_03;
-            pot.ERROR_XML_ERR_04 = (long)values.ERROR_XML_ERR_04;
-            pot.ERROR_XML_ERR_05 = (long)values.ERROR_XML_ERR_05;
-            pot.ERROR_XML_ERR_06 = (long)values.ERROR_XML_ERR_06;
-            pot.ERROR_XML_ERR_07 = (long)values.ERROR_XML_ERR_07;
-            pot.ERROR_XML_ERR_08 = (long)values.ERROR_XML_ERR_08;
-            pot.ERROR_XML_ERR_09 = (long)values.ERROR_XML_ERR_09;
-            pot.ERROR_CONFIGURATION = (long)values.ERROR_CONFIGURATION;
-            pot.COMPETENZA = (string)values.COMPETENZA;
+            repClass.FEATURENAME = (string)values.FEATURENAME;
+            repClass.DESCRIPTION = (string)values.DESCRIPTION;
+            repClass.ERRORSCOUNT = (long)values.ERRORSCOUNT;
+            repClass.ERROR_GENERIC = (long)values.ERROR_GENERIC;
+            repClass.ERROR_CTRL_NOME = (long)values.ERROR_CTRL_NOME;
+            repClass.ERROR_CTRL_PATH = (long)values.ERROR_CTRL_PATH;
+            repClass.ERROR_ERR_COD_GRP = (long)values.ERROR_ERR_COD_GRP;
+            repClass.ERROR_ERR_COD_MAT = (long)values.ERROR_ERR_COD_MAT;
+            repClass.ERROR_ERR_COD_TEMA = (long)values.ERROR_ERR_COD_TEMA;
+            repClass.ERROR_ERR_COD_CLASSE = (long)values.ERROR_ERR_COD_CLASSE;
+            repClass.ERROR_ERR_COD_PRIMIT = (long)values.ERROR_ERR_COD_PRIMIT;
+            repClass.ERROR_ERR_TIPOLOGIA = (long)values.ERROR_ERR_TIPOLOGIA;
+            repClass.ERROR_NO_COOR = (long)values.ERROR_NO_COOR;
+            repClass.ERROR_NO_DATO = (long)values.ERROR_NO_DATO;
+            repClass.ERROR_NO_METADATO = (long)values.ERROR_NO_METADATO;
+            repClass.ERROR_ERR_VALPRED = (long)values.ERROR_ERR_VALPRED;
+            repClass.ERROR_ERR_DOM = (long)values.ERROR_ERR_DOM;
+            repClass.ERROR_NO_FIELD = (long)values.ERROR_NO_FIELD;
+            repClass.ERROR_RR_POSIZIONE = (long)values.ERROR_RR_POSIZIONE;
+            repClass.ERROR_NULL_VALDOM = (long)values.ERROR_NULL_VALDOM;
+            repClass.ERROR_XML_ERR_00 = (long)values.ERROR_XML_ERR_00;
+            repClass.ERROR_XML_ERR_01 = (long)values.ERROR_XML_ERR_01;
+            repClass.ERROR_XML_ERR_02 = (long)values.ERROR_XML_ERR_02;
+            repClass.ERROR_XML_ERR_03 = (long)values.ERROR_XML_ERR_03;
+            repClass.ERROR_XML_ERR_04 = (long)values.ERROR_XML_ERR_04;
+            repClass.ERROR_XML_ERR_05 = (long)values.ERROR_XML_ERR_05;
+            repClass.ERROR_XML_ERR_06 = (long)values.ERROR_XML_ERR_06;
+            repClass.ERROR_XML_ERR_07 = (long)values.ERROR_XML_ERR_07;
+            repClass.ERROR_XML_ERR_08 = (long)values.ERROR_XML_ERR_08;
+            repClass.ERROR_XML_ERR_09 = (long)values.ERROR_XML_ERR_09;
+            repClass.ERROR_CONFIGURATION = (long)values.ERROR_CONFIGURATION;
+            repClass.COMPETENZA = (string)values.COMPETENZA;
             // These flag and counter columns may be NULL: a NULL reads as false or 0, so a row
             // that never had them written still loads.
-            pot.NO_COOR = (bool)ObjectCopier.BoolIfNull(values.NO_COOR, false);
-            pot.NO_SHP = (bool)ObjectCopier.BoolIfNull(values.NO_SHP, false);
+            repClass.NO_COOR = ObjectCopier.BoolIfNull(values.NO_COOR, false);
+            repClass.NO_SHP = ObjectCopier.BoolIfNull(values.NO_SHP, false);
             // BAD_PATH is the only column of this group without a default, so a NULL stays null
             // rather than becoming an empty string.
-            pot.BAD_PATH = (string)values.BAD_PATH;
-            pot.BAD_NAME = (bool)ObjectCopier.BoolIfNull(values.BAD_NAME, false);
-            pot.BAD_FIELDS = (long)ObjectCopier.LongIfNull(values.BAD_FIELDS, 0);
-            pot.BAD_VALUES = (long)ObjectCopier.LongIfNull(values.BAD_VALUES, 0);
-            pot.BAD_GEOMETRY = (bool)ObjectCopier.BoolIfNull(values.BAD_GEOMETRY, false);
-            pot.NO_METADATA = (bool)ObjectCopier.BoolIfNull(values.NO_METADATA, false);
-            pot.BAD_METADATA = (long)ObjectCopier.LongIfNull(values.BAD_METADATA, 0);
-            pot.OTHER_ERRORS = (long)ObjectCopier.LongIfNull(values.OTHER_ERRORS, 0);
-            return pot;
+            repClass.BAD_PATH = (string)values.BAD_PATH;
+            repClass.BAD_NAME = ObjectCopier.BoolIfNull(values.BAD_NAME, false);
+            repClass.BAD_FIELDS = ObjectCopier.LongIfNull(values.BAD_FIELDS, 0);
+            repClass.BAD_VALUES = ObjectCopier.LongIfNull(values.BAD_VALUES, 0);
+            repClass.BAD_GEOMETRY = ObjectCopier.BoolIfNull(values.BAD_GEOMETRY, false);
+            repClass.NO_METADATA = ObjectCopier.BoolIfNull(values.NO_METADATA, false);
+            repClass.BAD_METADATA = ObjectCopier.LongIfNull(values.BAD_METADATA, 0);
+            repClass.OTHER_ERRORS = ObjectCopier.LongIfNull(values.OTHER_ERRORS, 0);
+            return repClass;
         }
     }
 }
